@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class S_explosion : MonoBehaviour {
+
+		void DestroyGameObject()
+		{
+			Destroy(gameObject);
+		}
+	}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class S_shoot : MonoBehaviour {
+
+		void DestroyGameObject()
+		{
+			Destroy(gameObject);
+		}
+	}
