@@ -33,6 +33,14 @@ namespace HyperionApi
         }
         public static void Print(String message, LogLevel logLevel = LogLevel.Info)
         {
+            if (!Instance || !Instance.calrolioLog || logLevel > Instance.logLevel)
+                return;
+            if (logLevel == LogLevel.Error)
+                UnityEngine.Debug.LogError("Hyperion: " + message);
+            else if (logLevel == LogLevel.Warning)
+                UnityEngine.Debug.LogWarning("Hyperion: " + message);
+            else
+                UnityEngine.Debug.Log("Hyperion: " + message);
         }
 
         public static void PrintThis()

@@ -1,4 +1,4 @@
-using Hyperion;
+using static Hyperion;
 using UnityEngine;
 using Application = UnityEngine.Application;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
-using Hyperion;
 
 using Social = UnityEngine.Social;
 using UserProfile = UnityEngine.SocialPlatforms.IUserProfile;
-using Network = Hyperion.Network;
 
 using GooglePlayGames;
 using SocialUser = UnityEngine.SocialPlatforms.ISocialUserInfo;
@@ -72,7 +70,7 @@ namespace HyperionApi {
             Social.localUser.Authenticate((bool success) => {
                 _loging = false;
                 if(success) {
-                    Network.SetData("name", Social.localUser.userName);
+                    Hyperion.Network.SetData("name", Social.localUser.userName);
                     _callOnLoginSucessfully = true;
                 } else {
                     if(Application.isMobilePlatform) 

@@ -1,0 +1,10 @@
+namespace HyperionApi.HypAdvertisement
+{
+    // The video ads implementations, by their Name.
+    public enum AdvertisementImplementation
+    {
+        UnityAds,
+        StartApp,
+        CustomAds
+    }
+}
