@@ -2,7 +2,7 @@
 // password, the current user and its session, saving fields and querying users, done for real against
 // one JSON file of users (setting PARSE_USERS_FILE, default parse-users.json in the persistent data
 // folder), read on each operation, so a second start logs the same device in. Answers arrive from
-// Task.Run like a server's, never inside the call; a refused request is a faulted task.
+// the next frame of the host loop like a server's, never inside the call; a refused request is a faulted task.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,7 +77,7 @@ namespace Parse {
                 sent = new Dictionary<string, JsonElement>(fields);
                 changed.Clear();
             }
-            return Task.Run(() => ParseServer.SignUp(this, name, secret, sent));
+            return ParseServer.Answer(() => ParseServer.SignUp(this, name, secret, sent));
         }
 
         public Task SaveAsync() {
@@ -86,15 +86,15 @@ namespace Parse {
                 foreach (string key in changed) sent[key] = fields[key];
                 changed.Clear();
             }
-            return Task.Run(() => ParseServer.Save(this, sent));
+            return ParseServer.Answer(() => ParseServer.Save(this, sent));
         }
 
         public static Task<ParseUser> LogInAsync(string username, string password) {
-            return Task.Run(() => ParseServer.LogIn(username, password));
+            return ParseServer.Answer(() => ParseServer.LogIn(username, password));
         }
 
         public static Task LogOutAsync() {
-            return Task.Run(() => ParseServer.LogOut());
+            return ParseServer.Answer(() => ParseServer.LogOut());
         }
 
         public static ParseUser CurrentUser {
@@ -119,13 +119,13 @@ namespace Parse {
         public DateTime? CreatedAt { get; private set; }
 
         public static Task<ParseSession> GetCurrentSessionAsync() {
-            return Task.Run(() => ParseServer.CurrentSession());
+            return ParseServer.Answer(() => ParseServer.CurrentSession());
         }
     }
 
     public class ParseQuery<T> where T : ParseUser {
         public Task<IEnumerable<T>> FindAsync() {
-            return Task.Run(() => {
+            return ParseServer.Answer(() => {
                 List<T> found = new List<T>();
                 foreach (ParseUser user in ParseServer.AllUsers()) found.Add((T)user);
                 return (IEnumerable<T>)found;
@@ -144,6 +144,26 @@ namespace Parse {
     // The server's side: the users file, the logged-in user and its session.
     internal static class ParseServer {
         internal static readonly object Sync = new object();
+
+        // The server answers at the start of the host loop's next frame, as one across the network would.
+        internal static Task<T> Answer<T>(Func<T> work) {
+            var answer = new TaskCompletionSource<T>();
+            EngineHost.Post(() => {
+                try {
+                    answer.SetResult(work());
+                } catch (Exception e) {
+                    answer.SetException(e);
+                }
+            });
+            return answer.Task;
+        }
+
+        internal static Task Answer(Action work) {
+            return Answer<bool>(() => {
+                work();
+                return true;
+            });
+        }
         static ParseUser current;
         static ParseSession session;
 

@@ -226,7 +226,7 @@ namespace UnityEngine {
             float from = clipTime;
             clipTime += deltaTime;
             foreach (AnimationEvent e in clip.events) {
-                if (e.time >= from && e.time < clipTime || from == 0 && e.time == 0) SendMessage(e.functionName);
+                if ((from == 0 || e.time > from) && e.time <= clipTime) SendMessage(e.functionName);
             }
             if (playing == clip && clipTime >= clip.length) playing = null;
         }

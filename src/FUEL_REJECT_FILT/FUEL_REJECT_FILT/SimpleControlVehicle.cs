@@ -1134,6 +1134,19 @@ public class SimpleControlVehicle : MonoBehaviour
         }
     }
 
+    void OnTriggerEnter2D(Collider2D other)
+    {
+        if (other.tag == "Enemy")
+            DeathCollisionRock();
+        else if ((whatIsGround.value & 1 << other.gameObject.layer) != 0)
+            DeathCollision();
+    }
+
+    public void DecelerateVehicle(float amount)
+    {
+        GetComponent<Rigidbody2D>().AddForce(-GetComponent<Rigidbody2D>().velocity.normalized * amount);
+    }
+
     public void Respawn()
     {
 

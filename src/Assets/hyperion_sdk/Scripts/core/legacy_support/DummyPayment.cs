@@ -1,19 +1,20 @@
 namespace HyperionApi.Payment
 {
-	// Off the stores: billing is not there, so products have no store data and no purchase ever completes.
+	// Off the stores: billing is not there, so products have only their configured names and no store price,
+	// and no purchase ever completes.
 	public class DummyPayment : PaymentEvents, IPayment
 	{
 		const string NotSupported = "Billing not supported on this platform";
 
 		public void initialize()
 		{
-			BillingNotSupported(NotSupported);
+			DebugApi.LogWarning("Payment: " + NotSupported);
 		}
 
 		public bool cacheProducts()
 		{
-			CacheProductsFailed(NotSupported);
-			return false;
+			CacheProducts();
+			return true;
 		}
 
 		public void purchaseProduct(string productName)
