@@ -75,6 +75,7 @@ namespace UnityEngine {
         internal object waitingFor;
         internal float resumeAt;
         internal int frame;
+        internal long order;
     }
 
     public class MonoBehaviour : Behaviour {

@@ -25,6 +25,7 @@ namespace UnityEngine {
         static bool loading;
         static int pendingScene = -1;
         static float fixedAccumulator;
+        static long scheduled;
         static readonly List<Action> posted = new List<Action>();
 
         // Exceptions thrown by scripts: logged and kept, as the player goes on after them.
@@ -323,19 +324,19 @@ namespace UnityEngine {
             }
         }
 
+        // Resumes the coroutines whose wait is over, across all scripts in the order their waits end, and
+        // in the order they began waiting for waits that end together, as Unity's queue of delayed calls does.
         static void ResumeCoroutines(Func<Coroutine, bool> which) {
-            foreach (Behaviour b in Live()) {
-                var m = b as MonoBehaviour;
-                if (m == null) continue;
-                foreach (Coroutine c in m.coroutines.ToList()) {
-                    if (c.done || !which(c) || c.resumeAt > Time.time) continue;
-                    var inner = c.waitingFor as Coroutine;
-                    if (inner != null && !inner.done) continue;
-                    if (c.waitingFor == null && c.frame == FrameCount) continue;
-                    Advance(c);
-                }
-                m.coroutines.RemoveAll(c => c.done);
+            List<MonoBehaviour> scripts = Live().OfType<MonoBehaviour>().ToList();
+            var due = scripts.SelectMany(m => m.coroutines).Where(c => !c.done && which(c) && c.resumeAt <= Time.time)
+                .OrderBy(c => c.resumeAt).ThenBy(c => c.order).ToList();
+            foreach (Coroutine c in due) {
+                var inner = c.waitingFor as Coroutine;
+                if (c.done || inner != null && !inner.done) continue;
+                if (c.waitingFor == null && c.frame == FrameCount) continue;
+                Advance(c);
             }
+            foreach (MonoBehaviour m in scripts) m.coroutines.RemoveAll(c => c.done);
         }
 
         internal static void Advance(Coroutine c) {
@@ -358,6 +359,7 @@ namespace UnityEngine {
             var wait = y as WaitForSeconds;
             c.resumeAt = wait != null ? Time.time + wait.seconds : 0;
             c.frame = FrameCount;
+            c.order = ++scheduled;
         }
 
         internal static void Send(MonoBehaviour m, string message, object arg) {

@@ -218,7 +218,12 @@ namespace UnityEngine {
             Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
             if (ra == null && rb == null) return false;
             if (ra == rb) return false;
-            return !ignored.Contains(Tuple.Create(a, b));
+            return !ignored.Contains(Tuple.Create(a, b)) && !Joined(ra, rb) && !Joined(rb, ra);
+        }
+
+        // Bodies held together by a joint do not collide unless the joint says so.
+        static bool Joined(Rigidbody2D a, Rigidbody2D b) {
+            return a != null && b != null && a.GetComponents<Joint2D>().Any(j => j.connectedBody == b && !j.enableCollision);
         }
 
         internal static IEnumerable<Collider2D> Touching(Collider2D c) {
