@@ -72,12 +72,13 @@ public static class Program {
         return float.Parse(word, CultureInfo.InvariantCulture);
     }
 
-    // What a person reads: an active, non-empty text that is not transparent nor under a hidden canvas group.
+    // What a person reads: an active, non-empty text that is not transparent, nor shrunk to nothing, nor under
+    // a hidden canvas group.
     static bool Visible(Text text) {
         if (!text.gameObject.activeInHierarchy || text.color.a <= 0 || string.IsNullOrEmpty(text.text)) return false;
         for (Transform t = text.transform; t != null; t = t.parent) {
             CanvasGroup group = t.GetComponent<CanvasGroup>();
-            if (group != null && group.alpha <= 0) return false;
+            if (group != null && group.alpha <= 0 || t.localScale.x == 0 || t.localScale.y == 0) return false;
         }
         return true;
     }
