@@ -44,7 +44,7 @@ public static partial class MainScene {
         Label(bubble.transform, "Text", "Your first engine upgrade is free!");
         upgradeCanvas.SetActive(false);
 
-        var upgradeVehicleCanvas = Ui(menu, "UpgradeVehicleCanvas", typeof(CanvasGroup));
+        var upgradeVehicleCanvas = Ui(menu, "UpgradeVehicleCanvas");
         Popup(upgradeVehicleCanvas.transform, "Glow", "Popup");
         Transform[] upgrade = Slots(upgradeVehicleCanvas.transform.GetChild(2), 18);
         Add<Text>(upgrade[0], "NotEnough").text = "NOT ENOUGH COINS";

@@ -483,7 +483,7 @@ public class GUIManager : MonoBehaviour {
 				}
 				unlockVehicleCanvas.transform.GetChild (0).GetComponent<CanvasGroup> ().alpha = popupFade;
 				unlockStageCanvas.transform.GetChild (0).GetComponent<CanvasGroup> ().alpha = popupFade;
-				upgradeVehicleCanvas.GetComponent<CanvasGroup> ().alpha = popupFade;
+				upgradeVehicleCanvas.transform.GetChild (0).GetComponent<CanvasGroup> ().alpha = popupFade;
 		}
 		if (showVehicles && vehiclesFade < 1) {
 				vehiclesFade += Time.deltaTime*6;
