@@ -25,7 +25,7 @@ public static partial class MainScene {
     }
 
     // The SDK's object comes first: the scripts' Awake and Start need it.
-    static void BuildHyperion() {
+    internal static void BuildHyperion() {
         var sdk = new GameObject("Hyperion");
         var config = sdk.AddComponent<HConfiguration>();
         config.projectName = "MakingTracks";

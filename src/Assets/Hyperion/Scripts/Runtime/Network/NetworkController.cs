@@ -274,7 +274,6 @@ namespace HyperionApi.Network{
         }
 
         private void _loginFinished(bool successfully){
-            _logingFinished = true;
             if(!successfully){
                 Debug.LogWarning("Network: Can't login! No internet or bad username or password");
             }
@@ -288,6 +287,7 @@ namespace HyperionApi.Network{
 
                 _logingFinishedSuccessfully = true;
             }
+            _logingFinished = true;
         }
 
         private void _logoutFinished_cb(bool successfully){
