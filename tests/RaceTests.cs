@@ -137,6 +137,20 @@ public class RaceTests {
     }
 
     [Fact]
+    public void StoneBlocksFallAndSlowTheCarThatHitsThem() {
+        Game.Start();
+        SimpleControlVehicle car = Game.Race(20);
+        var segment = (GameObject)Object.Instantiate(PrefabManager.Instance.segments5[2], new Vector3(0, -10, 0), Quaternion.identity);
+        Rigidbody2D body = car.GetComponent<Rigidbody2D>();
+        body.velocity = new Vector2(20, 0);
+        EngineHost.Move(car.gameObject, new Vector2(10, 0), 0);
+        EngineHost.Run(0.1f);
+        Assert.True(body.velocity.x < 20);
+        Assert.All(segment.GetComponentsInChildren<S_StoneBlock>(), b => Assert.Equal(1f, b.GetComponent<Rigidbody2D>().gravityScale));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void PauseStopsTimeAndResumeStartsIt() {
         Game.Start();
         Game.Race(20);
