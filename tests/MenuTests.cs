@@ -40,7 +40,8 @@ public class MenuTests {
         EngineHost.Run(2);
     }
 
-    // What a person reads, as the example's show: an active, non-transparent text under no hidden canvas group.
+    // What a person reads: an active, non-transparent text under no hidden canvas group (the example's show also
+    // leaves out texts scaled to nothing; a pop-up read here may still be scaling in).
     static string Seen(string path) {
         GameObject go = GameObject.Find(path);
         if (go == null || go.GetComponent<Text>().color.a <= 0) return null;
