@@ -268,13 +268,16 @@ public class MenuTests {
         Assert.Equal("5%", Seen(row + "2/Progress/Percent"));
         Assert.Equal("0%", Seen(row + "3/Progress/Percent"));
 
-        int best = DataManager.player.Levels[0].Distance;
-        Assert.True(best > 0);
         var logs = new List<string>();
+        int best = 0;
         OnAPhone(() => {
-            Game.Start(fresh: false);
+            Game.Start();
+            Game.Race(100);
+            Game.Click("GameHandler", "QuitGame");
+            best = DataManager.player.Levels[0].Distance;
             logs = Logs(() => Game.Click("GUIManager", "DisplayLeaderboard"));
         });
+        Assert.True(best > 0);
         Assert.Contains("  LEADERBOARD_ID_1: 1. Player " + best, logs);
         Assert.Empty(EngineHost.Exceptions);
     }

@@ -349,7 +349,7 @@ public class DataManager : MonoBehaviour {
     }
 
     public void ReportScore(int level, int score) {
-        if(score > player.Levels[level].Distance) {
+        if(score >= player.Levels[level].Distance) {
             Social.ReportScore(score, leaderboardIds[level], success => { });
         }
     }
