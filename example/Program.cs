@@ -4,17 +4,29 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The host's part of the Unity player: registers the game's scenes, loads the first, and runs the frames
-// while it reads one command a line from standard input:
+// The host's part of the Unity player: registers the game's scenes (or the SDK sample scene its argument
+// names: login, leaderboard, leaderboard-facebook), loads the first, and runs the frames while it reads
+// one command a line from standard input:
 //   click <object> <method> [arg]   a button press (SendMessage to the object)
 //   key <down|up> <KeyCode>         a key, as Input reports it
+//   type <object> <text...>         a person typing the rest of the line into an InputField
 //   wait <seconds>                  lets game time pass
 //   move <object> <dx> <dy> [seconds]  what the physics engine would do to a body
+//   turn <object> <degrees> [seconds]  the same for its rotation
+//   focus <true|false>              the player losing or regaining focus (OnApplicationFocus)
 //   show                            each visible Text with its object path
 //   quit                            (also at the end of input)
 public static class Program {
-    public static void Main() {
-        EngineHost.RegisterScenes(IntroScene.Build, MainScene.Build);
+    public static void Main(string[] args) {
+        // A device always has a locale: under the C locale, which has none, the player runs as a US one,
+        // the locale of the store catalogue's prices.
+        if (CultureInfo.CurrentCulture.Name == "") CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        switch (args.Length > 0 ? args[0] : "") {
+            case "login": EngineHost.RegisterScenes(SampleScenes.Login); break;
+            case "leaderboard": EngineHost.RegisterScenes(SampleScenes.Leaderboard); break;
+            case "leaderboard-facebook": EngineHost.RegisterScenes(SampleScenes.LeaderboardFacebook); break;
+            default: EngineHost.RegisterScenes(IntroScene.Build, MainScene.Build); break;
+        }
         EngineHost.LoadScene(0);
         string line;
         while ((line = Console.ReadLine()) != null) {
@@ -43,11 +55,23 @@ public static class Program {
                 EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[2], true), words[1] == "down");
                 EngineHost.Step();
                 break;
+            case "type":
+                Find(words[1]).GetComponent<InputField>().text = string.Join(" ", words.Skip(2));
+                EngineHost.Step();
+                break;
             case "wait":
                 EngineHost.Run(Number(words[1]));
                 break;
             case "move":
                 EngineHost.Move(Find(words[1]), new Vector2(Number(words[2]), Number(words[3])), words.Length > 4 ? Number(words[4]) : 0);
+                EngineHost.Step();
+                break;
+            case "turn":
+                EngineHost.Turn(Find(words[1]), Number(words[2]), words.Length > 3 ? Number(words[3]) : 0);
+                EngineHost.Step();
+                break;
+            case "focus":
+                EngineHost.SendToAll("OnApplicationFocus", bool.Parse(words[1]));
                 EngineHost.Step();
                 break;
             case "show":
@@ -57,7 +81,8 @@ public static class Program {
                 }
                 break;
             default:
-                Console.WriteLine("Commands: click <object> <method> [arg], key <down|up> <KeyCode>, wait <seconds>, move <object> <dx> <dy> [seconds], show, quit");
+                Console.WriteLine("Commands: click <object> <method> [arg], key <down|up> <KeyCode>, type <object> <text...>, wait <seconds>, "
+                    + "move <object> <dx> <dy> [seconds], turn <object> <degrees> [seconds], focus <true|false>, show, quit");
                 break;
         }
     }

@@ -14,16 +14,6 @@ public class RaceTests {
         return Infinario.Infinario.GetInstance().Tracked.Any(e => e.Key == type);
     }
 
-    // Turns the car by the angle given over the seconds given, held where it is.
-    static void Turn(SimpleControlVehicle car, float degrees, float seconds) {
-        int frames = Mathf.RoundToInt(seconds / EngineHost.FrameTime);
-        float z = car.transform.rotation.eulerAngles.z;
-        for (int i = 1; i <= frames; i++) {
-            car.transform.rotation = Quaternion.Euler(0, 0, z + degrees * i / frames);
-            EngineHost.Step();
-        }
-    }
-
     static S_Coin[] Coins() {
         return EngineHost.SceneObjects().Select(go => go.GetComponent<S_Coin>()).Where(c => c != null).ToArray();
     }
@@ -186,20 +176,22 @@ public class RaceTests {
         Assert.Empty(EngineHost.Exceptions);
     }
 
+    // Lifted, turned as the example's turn does (counter-clockwise is a back flip), and landed again.
     [Fact]
-    public void FlipsPayAtThreeHundredDegreesAndOnLandingPastHalfATurn() {
+    public void AFrontFlipAndABackFlipInTheAirEachPay350WithTheirNotification() {
         Game.Start();
         SimpleControlVehicle car = Game.Race(20);
-        EngineHost.Move(car.gameObject, new Vector2(0, 10), 0);
-        int gold = DataManager.player.Gold;
-        Turn(car, 310, 0.3f);
-        Assert.Equal(gold + 350, DataManager.player.Gold);
-        Turn(car, -300 - 210, 0.3f);
-        Assert.Equal(gold + 700, DataManager.player.Gold);
-        car.transform.rotation = Quaternion.identity;
-        EngineHost.Move(car.gameObject, new Vector2(0, -10), 0);
-        EngineHost.Run(0.2f);
-        Assert.True(DataManager.player.Gold >= gold + 1050);
+        foreach (float degrees in new[] { 360f, -360f }) {
+            int gold = DataManager.player.Gold;
+            EngineHost.Move(car.gameObject, new Vector2(0, 10), 0);
+            EngineHost.Turn(car.gameObject, degrees, 0.5f);
+            EngineHost.Run(0.6f);
+            Assert.Equal(gold + 350, DataManager.player.Gold);
+            Assert.Equal(degrees > 0 ? "Back flip" : "Front flip", Game.Text("GameCanvas/LevelNotifications/Label1"));
+            Assert.Equal("+350", Game.Text("GameCanvas/LevelNotifications/Amount1"));
+            EngineHost.Move(car.gameObject, new Vector2(0, -10), 0);
+            EngineHost.Run(4);
+        }
         Assert.Empty(EngineHost.Exceptions);
     }
 

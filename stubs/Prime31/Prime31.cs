@@ -1,8 +1,11 @@
 // Stand-in for the Prime31 Android plug-ins (Etcetera: share, dialogs, review; Google in-app billing):
 // the Etcetera calls print what the device would show or share, one line each. Billing answers next
 // frame through its events, like the store; it answers unpaid unless a test's own call set a purchase.
+// The store's catalogue is read from a file (setting PRIME31_CATALOGUE_FILE, default the one shipped
+// beside this file, Prime31/catalogue.tsv in the output folder).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace Prime31 {
@@ -41,7 +44,7 @@ namespace Prime31 {
     }
 
     public static class GoogleIAB {
-        static readonly List<GoogleSkuInfo> catalogue = new List<GoogleSkuInfo>();
+        static readonly List<GoogleSkuInfo> catalogue = Catalogue();
         static readonly List<string> paid = new List<string>();
         static readonly List<string> owned = new List<string>();
 
@@ -89,6 +92,19 @@ namespace Prime31 {
             } else {
                 EngineHost.Post(() => Raise(consumePurchaseFailedEvent, "Cannot consume " + sku + ": it is not owned"));
             }
+        }
+
+        // One product a line: id, title, description, price and currency code, tab-separated; # begins a comment.
+        static List<GoogleSkuInfo> Catalogue() {
+            string path = Environment.GetEnvironmentVariable("PRIME31_CATALOGUE_FILE");
+            if (string.IsNullOrEmpty(path)) path = Path.Combine(AppContext.BaseDirectory, "Prime31", "catalogue.tsv");
+            var products = new List<GoogleSkuInfo>();
+            foreach (string line in File.ReadAllLines(path)) {
+                if (line.Trim().Length == 0 || line.StartsWith("#")) continue;
+                string[] f = line.Split('\t');
+                products.Add(new GoogleSkuInfo { productId = f[0], title = f[1], description = f[2], price = f[3], priceCurrencyCode = f[4] });
+            }
+            return products;
         }
 
         // For tests: the store's catalogue and the purchases that get paid.

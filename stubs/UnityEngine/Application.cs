@@ -110,8 +110,10 @@ namespace UnityEngine {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
 
-        // Set by the host: the player runs on the desktop, online, unless told otherwise.
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+        // The player runs on the desktop, online, unless told otherwise: the setting MAKINGTRACKS_PLATFORM
+        // names the platform it starts as (a RuntimePlatform name, e.g. Android).
+        public static RuntimePlatform platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform),
+            Environment.GetEnvironmentVariable("MAKINGTRACKS_PLATFORM") ?? "LinuxPlayer", true);
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate = -1;
         public static string version = "1.4.16";

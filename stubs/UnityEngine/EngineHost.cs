@@ -36,6 +36,7 @@ namespace UnityEngine {
         class Motion {
             public Transform body;
             public Vector3 perSecond;
+            public float degreesPerSecond;
             public float left;
         }
 
@@ -207,6 +208,15 @@ namespace UnityEngine {
             motions.Add(new Motion { body = body.transform, perSecond = (Vector3)(delta / seconds), left = seconds });
         }
 
+        // What the physics engine would do to a body's rotation: turns it by the degrees, spread over the seconds given.
+        public static void Turn(GameObject body, float degrees, float seconds) {
+            if (seconds <= 0) {
+                body.transform.rotation = Quaternion.Euler(0, 0, degrees) * body.transform.rotation;
+                return;
+            }
+            motions.Add(new Motion { body = body.transform, degreesPerSecond = degrees / seconds, left = seconds });
+        }
+
         public static void Key(KeyCode key, bool down) {
             Input.Set(key, down);
         }
@@ -292,9 +302,11 @@ namespace UnityEngine {
                 }
                 float part = Mathf.Min(step, m.left);
                 m.body.position += m.perSecond * part;
+                m.body.rotation = Quaternion.Euler(0, 0, m.degreesPerSecond * part) * m.body.rotation;
                 m.left -= part;
                 var rb = m.body.GetComponent<Rigidbody2D>();
-                if (rb != null) rb.velocity = m.left > 0 ? (Vector2)m.perSecond : Vector2.zero;
+                if (rb != null && m.degreesPerSecond == 0) rb.velocity = m.left > 0 ? (Vector2)m.perSecond : Vector2.zero;
+                if (rb != null && m.degreesPerSecond != 0) rb.angularVelocity = m.left > 0 ? m.degreesPerSecond : 0;
                 if (m.left <= 0) motions.Remove(m);
             }
         }
