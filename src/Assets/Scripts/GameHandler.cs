@@ -650,6 +650,7 @@ public class GameHandler : MonoBehaviour
         flag.GetComponent<S_Flag>().MoveToStart();
         invisibleWall.transform.position = generatedSegmentsObjects[0].transform.position;
         fuelText.transform.parent.GetComponent<Bounceback>().animReverse();
+        levelFinishedCanvas.transform.GetChild(0).GetComponent<Bounceback>().animReverse();
         StartCoroutine(DelayedRestart());
     }
 
