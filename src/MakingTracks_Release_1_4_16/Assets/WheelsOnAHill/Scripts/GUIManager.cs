@@ -2597,6 +2597,7 @@ public class GUIManager : MonoBehaviour {
 	
 	public void HideStageReward(){
 		rewardedStage = -1;
+		jumpToRewardedStage = false;
 		bonusStageCanvas.SetActive (false);
 	}
 	
