@@ -95,15 +95,20 @@ public class MenuTests {
     }
 
     [Fact]
-    public void SoundAndMusicGoOffThroughTheMixerAndStaySoAfterARestart() {
+    public void TheSettingsOpenAndCloseAndSoundAndMusicGoOffThroughTheMixerAndStaySoAfterARestart() {
         Game.Start();
+        Bounceback settings = GameObject.Find(Toggles.TrimEnd('/')).GetComponent<Bounceback>();
+        Assert.True(settings.AnimatedOut);
         Game.Click("GUIManager", "showSettings");
+        Assert.True(settings.AnimatedIn);
         Game.Click("GUIManager", "SoundOff");
         Game.Click("GUIManager", "MusicOff");
         Assert.Equal(-80f, Mixer("sfxVol"));
         Assert.Equal(-80f, Mixer("musicVol"));
         Assert.Equal("SOUND OFF", Seen(Toggles + "SoundOff"));
         Assert.False(Game.Shown(Toggles + "SoundOn"));
+        Game.Click("GUIManager", "showSettings");
+        Assert.True(settings.AnimatedOut);
         Game.Click("GUIManager", "StartButton"); // the first race saves the game
 
         Game.Start(fresh: false);

@@ -115,6 +115,7 @@ public class RaceTests {
         Game.Click("GameHandler", "ShareOnSocials");
         Assert.True(File.ReadAllBytes(Path.Combine(Game.Folder, "hrz.png")).Take(4).SequenceEqual(new byte[] { 0x89, 0x50, 0x4E, 0x47 }));
         Game.Click("GameHandler", "RespawnActors");
+        Assert.True(GameHandler._instance.levelFinishedCanvas.transform.GetChild(0).GetComponent<Bounceback>().AnimatedOut);
         Assert.True(GameHandler._instance.Player.alive);
         Assert.Equal("0 / 250 / 50", Game.Text("GameCanvas/HUD/Distance"));
         Assert.Equal(50, DataManager.player.mileage);
@@ -226,14 +227,23 @@ public class RaceTests {
     [Fact]
     public void ALongRunGivesTheFreeCarAndStageAndItsMedals() {
         Game.Start();
-        SimpleControlVehicle car = Game.Race(1420);
+        SimpleControlVehicle car = Game.Race(1820);
         Assert.False(DataManager.player.VehiclesOwned[1]);
         RunOutOfFuel();
         Assert.True(DataManager.player.VehiclesOwned[1]);
-        Assert.False(DataManager.player.StagesOwned[1]);
+        Assert.True(DataManager.player.StagesOwned[1]);
         Assert.True(GUIManager._instance.bonusCarCanvas.activeSelf);
+        Assert.True(GUIManager._instance.bonusStageCanvas.activeSelf);
         Assert.Equal("New high score", Game.Text(Panel + "HighScoreMedal/Text"));
         Assert.EndsWith("th level", Game.Text(Panel + "LevelMedal/Text"));
+        Assert.Empty(EngineHost.Exceptions);
+
+        // Closing the rewards, then the garage: the stage chosen stays a stage.
+        Game.Click("GUIManager", "HideStageReward");
+        Game.Click("GUIManager", "HideCarReward");
+        Game.Click("GameHandler", "QuitGame");
+        Game.Click("GUIManager", "StartButton");
+        Game.Click("GUIManager", "chooseVehicle", 0);
         Assert.Empty(EngineHost.Exceptions);
     }
 }

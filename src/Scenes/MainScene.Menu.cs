@@ -40,7 +40,7 @@ public static partial class MainScene {
         Add<Text>(panel[7], "Race").text = "RACE";
         panel[7].gameObject.AddComponent<Bounceback>();
         Add<Text>(panel[8], "Info").gameObject.AddComponent<Bounceback>();
-        var bubble = Bounce(upgradeCanvas.transform, "InfoBubble");
+        var bubble = Closed(Bounce(upgradeCanvas.transform, "InfoBubble"));
         Label(bubble.transform, "Text", "Your first engine upgrade is free!");
         upgradeCanvas.SetActive(false);
 
@@ -175,7 +175,7 @@ public static partial class MainScene {
         Ui(coins.transform, "More");
         var settings = Bounce(coins.transform, "Settings");
         Ui(settings.transform, "Gear");
-        Transform[] toggles = Slots(Bounce(settings.transform, "SettingsMenu").transform, 5);
+        Transform[] toggles = Slots(Closed(Bounce(settings.transform, "SettingsMenu")).transform, 5);
         string[] names = { "MusicOn", "MusicOff", "SoundOn", "SoundOff" };
         for (int i = 1; i < 5; i++) Add<Text>(toggles[i], names[i - 1]).text = names[i - 1].Replace("On", " ON").Replace("Off", " OFF").ToUpper();
         Transform available = Ui(coins.transform, "Available").transform;
@@ -187,6 +187,15 @@ public static partial class MainScene {
             hint.gameObject.SetActive(false);
         }
         return coins;
+    }
+
+    // A Bounceback that opens only when its script says so (its flag starts false: settingsOpen,
+    // shouldShowUpgradeInfo): it scales in and out, and is not animated in on awake.
+    static GameObject Closed(GameObject go) {
+        var anim = go.GetComponent<Bounceback>();
+        anim.type = AnimationType.ScaleIn;
+        anim.startOnAwake = false;
+        return go;
     }
 
     // A canvas of five cards (and a sixth, the end of the row) with a back button at child 2.
