@@ -37,9 +37,9 @@ public class SdkTests : IDisposable {
     }
 
     // Server answers come next frame, some through the thread pool: frames until done (or 20 s).
-    static bool Until(Func<bool> done) {
+    static bool Until(Func<bool> done, double seconds = 20) {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 20) {
+        while (!done() && clock.Elapsed.TotalSeconds < seconds) {
             EngineHost.Step();
             Thread.Sleep(1);
         }
@@ -93,6 +93,7 @@ public class SdkTests : IDisposable {
         Assert.True(Logs("Registered new user: " + id));
         Assert.Equal(id, Hyperion.Network.GetUserName());
         Assert.Equal(id, Hyperion.Network.AccountTransferKey());
+        Assert.NotEqual(id, Hyperion.Network.GetData<string>("username"));
 
         lock (logs) logs.Clear();
         LoggedIn(false);
@@ -124,6 +125,30 @@ public class SdkTests : IDisposable {
         EngineHost.Run(0.1f);
         Assert.Equal(rightKey, Hyperion.Network.IsLogin());
         Assert.Equal(rightKey ? first : second, UserId());
+
+        // Afterwards a log-out stays out, a log-in keeps the device's own id
+        if (rightKey) Hyperion.Network.Logout(); else Hyperion.Network.Login();
+        Assert.True(Until(() => Hyperion.Network.IsLogin() != rightKey));
+        Assert.False(Until(() => Hyperion.Network.IsLogin() == rightKey, 1));
+        Assert.Equal(rightKey ? first : second, UserId());
+    }
+
+    [Fact]
+    public void AnAccountRegisteredUnderItsKeyLogsInAndTakesItsPublicName() {
+        LoggedIn();
+        string key = Guid.NewGuid().ToString();
+        var old = new Parse.ParseUser { Username = key, Password = key };
+        old["name"] = key;
+        var signUp = old.SignUpAsync();
+        Assert.True(Until(() => signUp.IsCompleted));
+        File.WriteAllText(Path.Combine(Game.Folder, "userId.txt"), key);
+        LoggedIn(false);
+        EngineHost.Run(0.1f);
+        Assert.NotEqual(key, Hyperion.Network.GetData<string>("username"));
+        Assert.NotEqual(key, Hyperion.Network.GetData<string>("name"));
+        var byKey = Parse.ParseUser.LogInAsync(key, key);
+        Assert.True(Until(() => byKey.IsCompleted));
+        Assert.True(byKey.IsFaulted);
     }
 
     // 17
@@ -141,6 +166,11 @@ public class SdkTests : IDisposable {
 
         LoggedIn(false);
         Assert.Equal(42, Hyperion.Network.GetData<int>("coins"));
+
+        string taken = Hyperion.Network.GetData<string>("username");
+        NewDevice();
+        Result refused = NetworkController.Instance.Datas.Set("username", taken);
+        Assert.True(Until(() => refused.State == State.FAILED));
     }
 
     [Fact]
@@ -153,6 +183,10 @@ public class SdkTests : IDisposable {
         Assert.True(Logs("User not logged error in: SdkTests.NotLoggedInHasKeyAndGetDataFailWithTheirWarning()"));
         Assert.Equal(0, Hyperion.Network.GetData<int>("highscore"));
         Assert.True(Logs("Assignment fail. Data not fetched"));
+        lock (logs) logs.Clear();
+        Hyperion.Network.Add("highscore", 1);
+        Assert.True(Logs("User not logged error in: SdkTests.NotLoggedInHasKeyAndGetDataFailWithTheirWarning()"));
+        Hyperion.Network.OnLoginFailed = null;
         var queue = new NetworkActionQueue();
         queue.Add(() => Hyperion.Network.GetData<int>("highscore"));
         queue.ExecuteActions();
@@ -163,14 +197,20 @@ public class SdkTests : IDisposable {
     [Fact]
     public void LeaderboardSampleFillsItsRowsWithTheUsersScores() {
         LoggedIn();
-        string id = UserId();
+        string id = UserId(), name = Hyperion.Network.GetData<string>("name");
         Save("highscore", 120);
-        Assert.Equal(120, Board()[id]);
+        Assert.Equal(120, Board()[name]);
+        Assert.NotEqual(id, name);
 
         Sample(SampleScenes.Leaderboard);
-        Assert.True(Until(() => Game.Text("Leaderboard/UserScoreObject1/NameText") == id));
+        Assert.True(Until(() => Game.Text("Leaderboard/UserScoreObject1/NameText") == name));
         Assert.Equal("120", Game.Text("Leaderboard/UserScoreObject1/ScoreText"));
         Assert.Equal(string.Empty, Game.Text("Leaderboard/UserScoreObject2/NameText"));
+        Save("highscore", 130);
+        GameObject board = GameObject.Find("Leaderboard");
+        board.SetActive(false);
+        board.SetActive(true);
+        Assert.True(Until(() => Game.Text("Leaderboard/UserScoreObject1/ScoreText") == "130"));
 
         Sample(SampleScenes.LeaderboardFacebook);
         Assert.True(Logs("Leaderboard Facebook: User not logged"));
@@ -228,14 +268,20 @@ public class SdkTests : IDisposable {
     public void OffTheStoresAPurchaseFailsAndOnceEventsFireOnce() {
         Game.Start();
         Assert.IsType<DummyPayment>(Hyperion.Payment.active);
-        int failed = 0, failedOnce = 0;
+        int failed = 0, failedOnce = 0, failedDeprecated = 0, answers = 0;
         Hyperion.Payment.OnPurchaseFailedEvent += message => failed++;
         Hyperion.Payment.OnPurchaseFailedEventOnce += () => failedOnce++;
+        Hyperion.Payment.listenerPurchaseFailed = () => failedDeprecated++;
         Hyperion.Payment.purchaseProduct("160000 coins");
         Hyperion.Payment.PurchaseProduct("com.example.makingtracks.600000coins");
         Assert.Equal(2, failed);
         Assert.Equal(1, failedOnce);
+        Assert.Equal(2, failedDeprecated);
         Assert.False(Hyperion.Payment.isPurchased("160000 coins"));
+        Hyperion.Payment.IsPurchased("com.example.makingtracks.160000coins", paid => answers++);
+        Hyperion.Payment.cacheProducts();
+        Hyperion.Payment.cacheProducts();
+        Assert.Equal(1, answers);
     }
 
     [Theory]
@@ -305,11 +351,18 @@ public class SdkTests : IDisposable {
     [Fact]
     public void ShareNotifyAndFeedbackReachTheDevice() {
         Game.Start();
-        Hyperion.Share.Native("Look!");
         string shot = Path.Combine(Game.Folder, "screenshot.png");
-        Assert.True(Logs("EtceteraAndroid: share \"Look!\" with image " + shot));
-        Assert.True(File.Exists(shot));
+        var shotWhenShared = new List<bool>();
+        Application.LogCallback share = (text, trace, type) => { if (text.Contains("with image " + shot)) shotWhenShared.Add(File.Exists(shot)); };
+        Application.logMessageReceived += share;
+        Hyperion.Share.Native("Look!");
+        EngineHost.Run(6);
+        File.Delete(shot);
         Hyperion.Share.Native();
+        EngineHost.Run(6);
+        Application.logMessageReceived -= share;
+        Assert.Equal(new[] { true, true }, shotWhenShared);
+        Assert.True(Logs("EtceteraAndroid: share \"Look!\" with image " + shot));
         Assert.True(Logs("EtceteraAndroid: share \"Whoa! look at my new score!\" with image " + shot));
         Hyperion.Notify.NativeDialog("Title", "Text", "OK");
         Assert.True(Logs("EtceteraAndroid: alert \"Title\": \"Text\" [OK]"));
@@ -339,6 +392,7 @@ public class SdkTests : IDisposable {
             Hyperion.Payment.ConsumeProduct("com.example.makingtracks.160000coins");
             Hyperion.Payment.ConsumeProducts(new[] { "com.example.makingtracks.160000coins" });
             Hyperion.Payment.IsPurchased("com.example.makingtracks.160000coins", paid => { });
+            EngineHost.Run(6);
         } finally {
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
@@ -376,6 +430,7 @@ public class SdkTests : IDisposable {
         bool failed = false;
         Hyperion.Facebook.OnLoginFailed += () => failed = true;
         Assert.True(failed);
+        Hyperion.Facebook.OnLoginFailed = null;
         Hyperion.Facebook.Share();
         EngineHost.Run(0.1f);
         Assert.True(Logs("HyperionSDK: Facebook: missing plugin: facebook-unity-sdk-7.3.0"));

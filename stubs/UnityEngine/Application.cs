@@ -151,11 +151,13 @@ namespace UnityEngine {
             Debug.Log("Application.OpenURL: " + url);
         }
 
-        // Rendering draws nothing: the screenshot is a blank PNG of the screen's size.
+        // Rendering draws nothing: the screenshot is a blank PNG of the screen's size, written after the frame
+        // as the player does, not inside the call.
         [Obsolete]
         public static void CaptureScreenshot(string filename) {
             var tex = new Texture2D(Screen.width, Screen.height);
-            File.WriteAllBytes(Path.Combine(persistentDataPath, filename), tex.EncodeToPNG());
+            string path = Path.Combine(persistentDataPath, filename);
+            EngineHost.Post(() => File.WriteAllBytes(path, tex.EncodeToPNG()));
         }
     }
 }

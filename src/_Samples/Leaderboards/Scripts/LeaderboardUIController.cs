@@ -11,7 +11,7 @@ public class LeaderboardUIController : MonoBehaviour, DraneVik.ILeaderboardPanel
     private IList<GameObject> contentElements;
     void OnEnable()
     {
-        if(IsInvoking("Start"))
+        if(contentElements != null)
         UpdateDatas();
     }
     void Start()

@@ -66,7 +66,7 @@ namespace HyperionApi
 				if(_logging) {
 					_onLoginFailed = value;
 				} else if(!_logging && !IsLoggedIn){
-					value();
+					if(value != null) value();
 				} else {
 					_loginFailed = true;
 					_onLoginFailed = value;

@@ -1,6 +1,7 @@
 using System;
 using Parse;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using HyperionApi.Network.Exceptions;
 
@@ -41,7 +42,7 @@ namespace HyperionApi.Network{
             Result result = new Result();
             if (isLogged()){
                 _user[key] = value;
-                _user.SaveAsync();
+                _user.SaveAsync().ContinueWith(t => { if (t.IsFaulted) result.State = State.FAILED; });
             }else{
                 result.State = State.FAILED;
             }
@@ -62,7 +63,9 @@ namespace HyperionApi.Network{
             if (_logging){ DebugTools.Print("Already logged in", DebugTools.LogLevel.Info); }
             _logging = true;
             DebugTools.Print("Parse.LogInAsync userId: " + userId, DebugTools.LogLevel.Trace);
-            System.Threading.Tasks.Task<ParseUser> loginTask = ParseUser.LogInAsync(userId, userId);
+            // An account registered under the key itself as its user name logs in by the key alone, and takes its public name
+            System.Threading.Tasks.Task<ParseUser> loginTask = ParseUser.LogInAsync(PublicName(userId), userId)
+                .ContinueWith(t => t.IsFaulted ? ParseUser.LogInAsync(userId, userId) : t, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
             loginTask.ContinueWith(t =>
             {
                 DebugTools.Print("Login query finished", DebugTools.LogLevel.Debug);
@@ -76,6 +79,11 @@ namespace HyperionApi.Network{
                     DebugTools.Print("Login succesfully", DebugTools.LogLevel.Trace);
                         
                     _user = ParseUser.CurrentUser;
+                    if (_user.Username == userId){
+                        _user.Username = PublicName(userId);
+                        if (_user.ContainsKey("name") && _user.Get<string>("name") == userId) _user["name"] = PublicName(userId);
+                        _user.SaveAsync();
+                    }
                     _sessionInitialize(onLogin);
                 }
             });
@@ -91,9 +99,9 @@ namespace HyperionApi.Network{
 
             var user = new ParseUser()
             {
-                Username = userId,
+                Username = PublicName(userId),
                 Password = userId,
-                Email = userId + "@gmail.com"
+                Email = PublicName(userId) + "@gmail.com"
             };
                 
 
@@ -123,7 +131,7 @@ namespace HyperionApi.Network{
 
 
                 //Data fields default settings
-                user["name"] = userId;
+                user["name"] = PublicName(userId);
                 user["highscore"] = 0;
                 DebugTools.Print("Create persistent data for registered user: " + customDataKey, DebugTools.LogLevel.Info);
             }
@@ -239,6 +247,12 @@ namespace HyperionApi.Network{
                 });
         }
 
+
+        // Every client reads user names (the users query, leaderboard names): the account's is its key's hash,
+        // and the key itself, which logs in, is the password.
+        private static string PublicName(string userId){
+            return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(userId))).ToLowerInvariant();
+        }
 
         private CalrolioUserParse Create(ParseUser user){
             DebugTools.PrintThis();

@@ -155,6 +155,7 @@ namespace HyperionApi.Network{
                 return;
             }
 
+            _userId = username;
             user.login(username, _loginFinished);
         }
 
@@ -191,7 +192,7 @@ namespace HyperionApi.Network{
         }
 
         public string AccountTransferKey(){
-            return Hyperion.Network.GetData<string>("username");
+            return getUserName();
         }
 
         public void AccountTransfer(string key){
@@ -332,6 +333,7 @@ namespace HyperionApi.Network{
                         DebugTools.Print("ononLogoutSuccessfully callback does not exists!", DebugTools.LogLevel.Warning);
                     }else{
                         _onLogoutSuccessfully();
+                        _onLogoutSuccessfully = null;
                     }
                 }else{
                     if (onLogoutFailed == null){

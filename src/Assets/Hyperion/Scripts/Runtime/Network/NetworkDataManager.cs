@@ -42,7 +42,7 @@ namespace HyperionApi.Network{
             if (_user == null || !_user.isLogged()){
                 result.State = State.FAILED;
             }else{
-                result.Value = _user.setData<T>(key, value);
+                result = _user.setData<T>(key, value);
             }
             return result;
         }
@@ -54,15 +54,18 @@ namespace HyperionApi.Network{
             }
             Result returnResult = new Result();
             if (val is int){
-                result.Value = Get<int>(key).Value;
+                Result<int> current = Get<int>(key);
+                returnResult.State = current.State;
+                result.Value = current.Value;
                 result.Value = (int)result.Value + (int)val;
                 if(returnResult.State == State.SUCCESSFUL){
-                    Set<int>(key, (int)result.Value);
+                    returnResult = Set<int>(key, (int)result.Value);
+                    returnResult.Value = result.Value;
                 }
             }else{
                 throw new Exception("CalrolioDataManager: Cannot add these two types");
             }
-            return result;
+            return returnResult;
         }
     }
 }// namespace

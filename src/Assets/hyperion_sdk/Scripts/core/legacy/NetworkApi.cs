@@ -53,7 +53,7 @@ namespace HyperionApi
 				{
 					//If login is not called call action
 					//UserLogin will be called as soon as Parse initailize itself.
-					value();
+					if (value != null) value();
 				}
 			}
 		}

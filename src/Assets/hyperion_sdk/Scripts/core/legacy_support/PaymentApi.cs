@@ -177,6 +177,8 @@ namespace HyperionApi
 			{
 				cacheProducts();
 			};
+
+			initializeDeprecatedListeners();
 		}
 
 		public void activate(PaymentImplementation implementation)
@@ -266,6 +268,7 @@ namespace HyperionApi
 			Action<string> OnPurchaseSucceededEventListenerPurchaseSuceededDeprecated = 
 			( string id ) =>
 			{
+				if (listenerPurchaseSucceded == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerPurchaseSucceded");
 				listenerPurchaseSucceded();
 			};
@@ -273,6 +276,7 @@ namespace HyperionApi
 			Action<string> OnBillingNotSupportedListenerBillingNotSupportedDeprecated = 
 			( string msg ) =>
 			{
+				if (listenerBillingNotSupported == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerBillingNotSupported");
 				listenerBillingNotSupported();
 			};
@@ -280,6 +284,7 @@ namespace HyperionApi
 			Action OnCacheProductsQueryInventorySucceededDeprecated = 
 			() =>
 			{
+				if (QueryInventorySucceeded == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: QueryInventorySucceeded");
 
 
@@ -312,6 +317,7 @@ namespace HyperionApi
 			Action<string> OnCacheProductsFailedListenerQueryInventoryFailedDeprecated =
 			( string msg ) =>
 			{
+				if (listenerQueryInventoryFailed == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerQueryInventoryFailed");
 				listenerQueryInventoryFailed();
 			};
@@ -319,6 +325,7 @@ namespace HyperionApi
 			Action<string> OnPurchaseFailedEventListenerPurchaseFailedDeprecated = 
 			( string msg ) =>
 			{
+				if (listenerPurchaseFailed == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerPurchaseFailed");
 				listenerPurchaseFailed();
 			};
@@ -326,6 +333,7 @@ namespace HyperionApi
 			Action<string> OnConsumePurchaseSucceededlistenerConsumePurchaseSucceededDeprecated = 
 			( string msg ) =>
 			{
+				if (listenerConsumePurchaseSucceeded == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerConsumePurchaseSucceeded");
 				listenerConsumePurchaseSucceeded();
 			};
@@ -333,18 +341,20 @@ namespace HyperionApi
 			Action<string> OnConsumePurchaseFailedlistenerConsumePurchaseFailedDeprecated = 
 			( string msg ) =>
 			{
+				if (listenerConsumePurchaseFailed == null) return;
 				DebugApi.LogWarning("Payment: Deprecated event: listenerConsumePurchaseFailed");
 				listenerConsumePurchaseFailed();
 			};
 			
 
 			OnPurchaseSucceededEvent += OnPurchaseSucceededEventListenerPurchaseSuceededDeprecated;
-			OnBillingSupported += listenerBillingSupported;
+			OnBillingSupported += () => { if (listenerBillingSupported != null) listenerBillingSupported(); };
 			OnBillingNotSupported += OnBillingNotSupportedListenerBillingNotSupportedDeprecated;
 			OnCacheProducts += OnCacheProductsQueryInventorySucceededDeprecated;
 			OnCacheProductsFailed += OnCacheProductsFailedListenerQueryInventoryFailedDeprecated;
-			OnCacheProductsFailed += OnPurchaseFailedEventListenerPurchaseFailedDeprecated;
+			OnPurchaseFailedEvent += OnPurchaseFailedEventListenerPurchaseFailedDeprecated;
 			OnConsumePurchaseSucceeded += OnConsumePurchaseSucceededlistenerConsumePurchaseSucceededDeprecated;
+			OnConsumePurchaseFailed += OnConsumePurchaseFailedlistenerConsumePurchaseFailedDeprecated;
 
 		}
 
@@ -461,7 +471,7 @@ namespace HyperionApi
 				}
 			};
 
-			OnCacheProducts += OnCacheProductsIsPurchased;
+			OnCacheProductsOnce += OnCacheProductsIsPurchased;
 		}
 		#endregion
 	}

@@ -30,11 +30,7 @@ namespace HyperionApi
 				
 						var path = "screenshot.png";
 						
-						Application.CaptureScreenshot (path);
-						
-						path = Path.Combine (Application.persistentDataPath, path);
-						
-						EtceteraAndroid.shareImageWithNativeShareIntent (path, this.shareTextDefault);
+						StartCoroutine (ScreenshotAndSend (path, shot => EtceteraAndroid.shareImageWithNativeShareIntent (shot, this.shareTextDefault)));
 				}
 
 				public void Native (string text)
@@ -47,11 +43,7 @@ namespace HyperionApi
 				{
 						var path = "screenshot.png";
 			
-						Application.CaptureScreenshot (path);
-			
-						path = Path.Combine (Application.persistentDataPath, path);
-			
-						Native (text, subject, chooserText, path);
+						StartCoroutine (ScreenshotAndSend (path, shot => Native (text, subject, chooserText, shot)));
 				}
 		
 				public void Native (string text, string subject, string chooserText, string imagePath)
@@ -64,10 +56,12 @@ namespace HyperionApi
 						EtceteraAndroid.shareWithNativeShareIntent (text, subject, chooserText, imagePath);
 				}
 
-				protected IEnumerator ScreenshotAndSend (string imgName)
+				// The screenshot is written after the frame ends: what is sent waits for it
+				protected IEnumerator ScreenshotAndSend (string imgName, System.Action<string> send)
 				{
 						Application.CaptureScreenshot (imgName);
 						yield return new WaitForSeconds (5);
+						send (Path.Combine (Application.persistentDataPath, imgName));
 				}
 		
 		
