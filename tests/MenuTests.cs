@@ -399,6 +399,27 @@ public class MenuTests {
     }
 
     [Fact]
+    public void AChasisUpgradeIsBoughtSavedAndRacedWith() {
+        Garage(gold: 30000);
+        DataManager._instance.carsPrefabs[0].GetComponent<SimpleControlVehicle>().stat4 = UpgradeType.Chasis;
+        Pick("chooseVehicle", 0);
+        Pick("chooseStage", 0);
+        Assert.Equal("Chasis", Seen(Upgrades + "Upgrade4/Name"));
+        Game.Click("GUIManager", "chooseUpgrade", 3);
+        Game.Click("GUIManager", "buyUpgrade");
+        Assert.Equal(1, DataManager.player.VehiclesUpgrades[0][3]);
+        Assert.Equal(1, Infinario.Infinario.GetInstance().Tracked.FindLast(e => e.Key == "vehicle_upgrade_bought").Value["current_chasis_level"]);
+        Game.Click("GUIManager", "HidePopup");
+        Game.Click("GUIManager", "loadLevel");
+        EngineHost.Run(2);
+        Game.Drive(GameHandler._instance.Player.GetComponent<SimpleControlVehicle>(), 201);
+        Assert.Equal(1, Infinario.Infinario.GetInstance().Tracked.FindLast(e => e.Key == "fuel_collected").Value["current_chasis_level"]);
+        Assert.Empty(EngineHost.Exceptions);
+        Game.Start(fresh: false);
+        Assert.Equal(1, DataManager.player.VehiclesUpgrades[0][3]);
+    }
+
+    [Fact]
     public void FiveVideosComeBackEightHoursAfterTheirWindowBegan() {
         Game.Start();
         for (int i = 0; i < 5; i++) Game.Click("GUIManager", "WatchVideo");

@@ -22,6 +22,17 @@ public class RaceTests {
         EngineHost.Run(25);
     }
 
+    static void RunDry() {
+        while (Fuel() > 0) EngineHost.Step();
+    }
+
+    // The car rolls onto the next fuel can ahead.
+    static void RollOntoFuel(SimpleControlVehicle car) {
+        GameObject can = GameObject.FindGameObjectsWithTag("Fuel").Where(f => f.transform.position.x > car.transform.position.x).OrderBy(f => f.transform.position.x).First();
+        EngineHost.Move(car.gameObject, new Vector2(can.transform.position.x - car.transform.position.x, 0), 0);
+        EngineHost.Run(0.1f);
+    }
+
     [Fact]
     public void RaceDrivesBurnsFuelAndPicksUpCoinsAndFuel() {
         Game.Start();
@@ -64,6 +75,31 @@ public class RaceTests {
         Assert.Equal("Coins: +25", Game.Text(Panel + "CoinsCollected"));
         Assert.Equal("Upgrade your car and try again.", Game.Text(Panel + "UpgradeHint"));
         Assert.Equal(50, DataManager.player.Levels[0].Distance);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    // Idle, the engine's pitch is its dying modifier: 1 while it runs, falling to 0 as it dies.
+    [Fact]
+    public void RunDryTheEngineDiesOnceTwoSecondsLaterUnlessFuelComesAndFuelRevivesIt() {
+        Game.Start();
+        SimpleControlVehicle car = Game.Race(171);
+        AudioSource engine = car.GetComponent<AudioSource>();
+        RunDry();
+        EngineHost.Run(1);
+        RollOntoFuel(car);
+        EngineHost.Run(5);
+        Assert.True(car.alive);
+        Assert.Equal(1f, engine.pitch, 3);
+
+        Game.Drive(car, 150);
+        RunDry();
+        EngineHost.Run(2.5f);
+        Assert.False(car.alive);
+        Assert.InRange(engine.pitch, 0.9f, 1f);
+        RollOntoFuel(car);
+        EngineHost.Run(1);
+        Assert.True(car.alive);
+        Assert.Equal(1f, engine.pitch, 3);
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -115,6 +151,9 @@ public class RaceTests {
         Game.Click("GameHandler", "ShareOnSocials");
         Assert.True(File.ReadAllBytes(Path.Combine(Game.Folder, "hrz.png")).Take(4).SequenceEqual(new byte[] { 0x89, 0x50, 0x4E, 0x47 }));
         Game.Click("GameHandler", "RespawnActors");
+        var restarted = Infinario.Infinario.GetInstance().Tracked.Last(e => e.Key == "race_end").Value;
+        Assert.Equal("restarted", restarted["reason"]);
+        Assert.Equal(50, restarted["distance_travelled"]);
         Assert.True(GameHandler._instance.levelFinishedCanvas.transform.GetChild(0).GetComponent<Bounceback>().AnimatedOut);
         Assert.True(GameHandler._instance.Player.alive);
         Assert.Equal("0 / 250 / 50", Game.Text("GameCanvas/HUD/Distance"));
@@ -138,6 +177,19 @@ public class RaceTests {
         EngineHost.Run(0.1f);
         Assert.True(body.velocity.x < 20);
         Assert.All(segment.GetComponentsInChildren<S_StoneBlock>(), b => Assert.Equal(1f, b.GetComponent<Rigidbody2D>().gravityScale));
+        EngineHost.Run(4.5f);
+        Assert.Empty(segment.GetComponentsInChildren<S_StoneBlock>());
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void TheFourByFourDrivesItsFrontWheelByItsUpgradeLevel() {
+        Game.Start();
+        DataManager.player.VehiclesOwned[3] = true;
+        DataManager.player.SelectedCar = 3;
+        SimpleControlVehicle car = Game.Race(20);
+        WheelJoint2D[] joints = car.GetComponents<WheelJoint2D>();
+        Assert.Equal(0.33f, joints[1].motor.motorSpeed / joints[0].motor.motorSpeed, 3);
         Assert.Empty(EngineHost.Exceptions);
     }
 

@@ -152,7 +152,7 @@ public static partial class MainScene {
         spawner.carSounds = new AudioSource[0];
         gui.objectSpawner = spawner.gameObject;
         gui.audioMixer = Thing(null, "AudioMixer");
-        gui.audioMixer.AddComponent<MixLevels>().masterMixer = new AudioMixer();
+        gui.audioMixer.AddComponent<MixLevels>().masterMixer = Resources.Load<AudioMixer>("MasterMixer");
         gui.audioSources = Sounds("MenuAudio", 12);
         gui.audioSourcesIngame = game.audioSources;
         gui.gh = game.gameObject;

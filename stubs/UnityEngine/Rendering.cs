@@ -250,11 +250,23 @@ namespace UnityEngine {
         public void PlayDelayed(float delay) { playing = true; }
         public void Stop() { playing = false; }
     }
+
+    // Assets kept in a Resources folder, loaded by path. There are no asset files here: a load gives a blank
+    // asset of the type asked for, named by its path.
+    public static class Resources {
+        public static T Load<T>(string path) where T : Object {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = path;
+            return asset;
+        }
+    }
 }
 
 namespace UnityEngine.Audio {
-    // Holds the exposed parameters set on it.
+    // Holds the exposed parameters set on it. An asset: code loads it, as in Unity, and does not make one.
     public class AudioMixer : Object {
+        AudioMixer() { }
+
         readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
 
         public bool SetFloat(string name, float value) {

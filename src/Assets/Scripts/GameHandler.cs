@@ -583,6 +583,9 @@ public class GameHandler : MonoBehaviour
                 case UpgradeType.FourByFour:
                     up[i] = "current_four_by_four_level";
                     break;
+                case UpgradeType.Chasis:
+                    up[i] = "current_chasis_level";
+                    break;
             }
         }
 
@@ -694,7 +697,6 @@ public class GameHandler : MonoBehaviour
         generatedSegments = new List<int>();
         generatedSegmentsObjects = new List<GameObject>();
         Destroy(player.gameObject);
-        currentScore = 0;
         distanceGenerated = 0;
         Random.seed = seeds[DataManager.player.SelectedStage];
         fadeOut = false;
@@ -710,6 +712,7 @@ public class GameHandler : MonoBehaviour
             DataManager._instance.ReportScore(DataManager.player.SelectedStage, currentScore);
         }
 
+        currentScore = 0;
         StartLevel();
     }
 

@@ -238,7 +238,7 @@ public class SimpleControlVehicle : MonoBehaviour
                     break;
                 case (7):
                     is4x4 = true;
-                    mul4x4 = ((upgrades[i] / 13f)*0.67f+0.33f);
+                    mul4x4 = ((DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] / 13f)*0.67f+0.33f);
                     break;
             }
         }
@@ -284,7 +284,7 @@ public class SimpleControlVehicle : MonoBehaviour
         ranOutOfFuel = true;
         yield return new WaitForSeconds(delay);
         engineDyingSpeed = 1;
-        StartCoroutine(EngineDyingModifierUpdate());
+        StartCoroutine("EngineDyingModifierUpdate");
 
         
 
@@ -406,7 +406,10 @@ public class SimpleControlVehicle : MonoBehaviour
             else
             {
                 fuel = 0;
-                StartCoroutine(DelayFuel(2));
+                if (!ranOutOfFuel)
+                {
+                    StartCoroutine("DelayFuel", 2f);
+                }
             }
 
             speedFloat = Mathf.Lerp(speedFloat, Mathf.Clamp01(rigidBody.velocity.magnitude / maxSpeed * 60), Mathf.Clamp01(3 * Time.deltaTime));
@@ -719,7 +722,8 @@ public class SimpleControlVehicle : MonoBehaviour
                 "current_fuel_level",
                 "current_air_control_level",
                 "current_downforce_level",
-                "current_four_by_four_level"
+                "current_four_by_four_level",
+                "current_chasis_level"
 
             };
 
@@ -750,6 +754,9 @@ public class SimpleControlVehicle : MonoBehaviour
                         break;
                     case (UpgradeType.FourByFour):
                         upgrades[i] = upgradeNames[6];
+                        break;
+                    case (UpgradeType.Chasis):
+                        upgrades[i] = upgradeNames[7];
                         break;
                 }
             }
@@ -787,7 +794,9 @@ public class SimpleControlVehicle : MonoBehaviour
             alive = true;
             fuel = maxFuel;
             engineDyingModifier = 1;
-            StopCoroutine(EngineDyingModifierUpdate());
+            StopCoroutine("EngineDyingModifierUpdate");
+            StopDelayFuelCoroutine();
+            ranOutOfFuel = false;
             GameHandler._instance.PlayFuelSound();
 
             fuelOrder++;
@@ -1050,7 +1059,7 @@ public class SimpleControlVehicle : MonoBehaviour
         if (alive)
         {
             engineDyingSpeed = 9;
-            StartCoroutine(EngineDyingModifierUpdate());
+            StartCoroutine("EngineDyingModifierUpdate");
 
             if (GameHandler._instance.audioSources.transform.GetChild(18).GetComponent<AudioSource>().isPlaying)
             {
@@ -1103,7 +1112,7 @@ public class SimpleControlVehicle : MonoBehaviour
         if (alive)
         {
             engineDyingSpeed = 9;
-            StartCoroutine(EngineDyingModifierUpdate());
+            StartCoroutine("EngineDyingModifierUpdate");
 
             GameHandler._instance.levelCrashedMenu(3);
             alive = false;
@@ -1196,7 +1205,7 @@ public class SimpleControlVehicle : MonoBehaviour
         int n = 0;
         if (transform.position.x % 10f < 3.33f && !areRimsOff)
         {
-            n = (int)((transform.position.x + transform.position.y) % wheels.Length);
+            n = (int)Mathf.Abs((transform.position.x + transform.position.y) % wheels.Length);
            
             if(rims[n] != null && rims[n].transform.GetComponent<Rigidbody2D>().isKinematic == true)
             {
@@ -1235,7 +1244,7 @@ public class SimpleControlVehicle : MonoBehaviour
             engineDyingModifier -= Time.deltaTime * 0.05f * engineDyingSpeed;
 
             yield return new WaitForFixedUpdate();
-            StartCoroutine(EngineDyingModifierUpdate());
+            StartCoroutine("EngineDyingModifierUpdate");
         }
         else
         {
@@ -1275,7 +1284,7 @@ public class SimpleControlVehicle : MonoBehaviour
 
     public void StopDelayFuelCoroutine()
     {
-        StopCoroutine(DelayFuel(0));
+        StopCoroutine("DelayFuel");
     }
 
 

@@ -77,5 +77,6 @@ public class S_StoneBlock : MonoBehaviour {
 	IEnumerator delayedDeath (){
 		yield return new WaitForSeconds(3);
 		fadeOut=true;
+		this.enabled=true;
 	}
 }

@@ -1677,6 +1677,9 @@ public class GUIManager : MonoBehaviour {
 			case UpgradeType.FourByFour:
 				upgradeStrings [i] = "current_four_by_four_level";
 				break;
+			case UpgradeType.Chasis:
+				upgradeStrings [i] = "current_chasis_level";
+				break;
 			}
 		}
 
@@ -2175,6 +2178,12 @@ public class GUIManager : MonoBehaviour {
 				upgradeStrings [i] = "current_four_by_four_level";
 				if(i == upgrade){
 					upgradeString = "four_by_four";
+				}
+				break;
+			case UpgradeType.Chasis:
+				upgradeStrings [i] = "current_chasis_level";
+				if(i == upgrade){
+					upgradeString = "chasis";
 				}
 				break;
 			}
