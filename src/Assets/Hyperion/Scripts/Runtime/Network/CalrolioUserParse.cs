@@ -81,7 +81,7 @@ namespace HyperionApi.Network{
                     _user = ParseUser.CurrentUser;
                     if (_user.Username == userId){
                         _user.Username = PublicName(userId);
-                        if (_user.ContainsKey("name") && _user.Get<string>("name") == userId) _user["name"] = PublicName(userId);
+                        if (_user.ContainsKey("name") && _user.Get<string>("name") == userId) _user["name"] = _user.Username;
                         _user.SaveAsync();
                     }
                     _sessionInitialize(onLogin);
@@ -97,11 +97,12 @@ namespace HyperionApi.Network{
 
             DebugTools.PrintThis();
 
+            string publicName = PublicName(userId);
             var user = new ParseUser()
             {
-                Username = PublicName(userId),
+                Username = publicName,
                 Password = userId,
-                Email = PublicName(userId) + "@gmail.com"
+                Email = publicName + "@gmail.com"
             };
                 
 
@@ -131,7 +132,7 @@ namespace HyperionApi.Network{
 
 
                 //Data fields default settings
-                user["name"] = PublicName(userId);
+                user["name"] = publicName;
                 user["highscore"] = 0;
                 DebugTools.Print("Create persistent data for registered user: " + customDataKey, DebugTools.LogLevel.Info);
             }
