@@ -145,7 +145,7 @@ namespace HyperionApi
 			var tex = new Texture2D( width, height, TextureFormat.RGB24, false );
 
 			// Read the screen contents into the texture.
-			tex.ReadPixels( new Rect(0f, 0f, (float)width, (float)height), 0, 0 );
+			tex.ReadPixels( new Rect(0f, 0f, width, height), 0, 0 );
 			tex.Apply();
 
 			// Encode the texture into PNG format.
