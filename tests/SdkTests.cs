@@ -451,7 +451,7 @@ public class SdkTests : IDisposable {
         Assert.True(Logs("Add service: Network in Hyperion > Service Settings > Network"));
 
         Result<DateTime> since = NetworkController.Instance.getLogginTime();
-        Assert.Equal(State.SUCCESS, since.State);
+        Assert.Equal(State.SUCCESSFUL, since.State);
         Assert.True(since.Value <= DateTime.UtcNow);
         Hyperion.Network.Logout();
         Assert.True(Until(() => !Hyperion.Network.IsLogin()));

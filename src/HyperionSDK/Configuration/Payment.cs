@@ -23,18 +23,18 @@ namespace HyperionSDK.Configuration{
         /// </summary>
         /// <returns>The store product ID, or null if the product is not configured</returns>
         public static string InnAppProductPlatformID(string productName){
-            int configSoreProductIndex = getConfigInnAppProductsItemIndex(productName);
-            if (configSoreProductIndex == -1){
+            int configStoreProductIndex = getConfigInnAppProductsItemIndex(productName);
+            if (configStoreProductIndex == -1){
                 DebugApi.LogWarning("Product: " + productName + " not configured");
                 return null;
             }
 
             if (Application.platform == RuntimePlatform.IPhonePlayer){
-                DebugApi.LogTrace("Find unique id from product name: " + productName + " -> " + HConfiguration.Instance.inAppProducts[configSoreProductIndex + 2]);
-                return HConfiguration.Instance.inAppProducts[configSoreProductIndex + 2];
+                DebugApi.LogTrace("Find unique id from product name: " + productName + " -> " + HConfiguration.Instance.inAppProducts[configStoreProductIndex + 2]);
+                return HConfiguration.Instance.inAppProducts[configStoreProductIndex + 2];
             }
-            DebugApi.LogTrace("Find unique id from product name: " + productName + " -> " + HConfiguration.Instance.inAppProducts[configSoreProductIndex + 1]);
-            return HConfiguration.Instance.inAppProducts[configSoreProductIndex + 1];
+            DebugApi.LogTrace("Find unique id from product name: " + productName + " -> " + HConfiguration.Instance.inAppProducts[configStoreProductIndex + 1]);
+            return HConfiguration.Instance.inAppProducts[configStoreProductIndex + 1];
         }
 
         /// <summary>

@@ -51,9 +51,7 @@ namespace HyperionApi
         public string GetUserID()
         {
             DebugTools.PrintThis();
-            string fileData = null;
-
-            fileData = getIDFromFile(filePath);
+            string fileData = getIDFromFile(filePath);
 
             if (string.IsNullOrEmpty(fileData))
             {
@@ -81,8 +79,7 @@ namespace HyperionApi
         private void _saveUserID(string userID)
         {
             DebugTools.PrintThis();
-            string fpath = filePath;
-            FileStream fileStream = File.Create(fpath);
+            FileStream fileStream = File.Create(filePath);
 
             var sw = new StreamWriter(fileStream);
             sw.WriteLine(userID);
@@ -101,8 +98,7 @@ namespace HyperionApi
             }
             using (StreamReader sr = new StreamReader(filepath))
             {
-                string returnValue = sr.ReadLine();
-                return returnValue;
+                return sr.ReadLine();
             }
         }
 

@@ -23,9 +23,9 @@ namespace HyperionApi.Network
         {
             if (_executeActions)
             {
-                foreach (KeyValuePair<Action, string> kClass in _actions)
+                foreach (KeyValuePair<Action, string> entry in _actions)
                 {
-                    Action action = kClass.Key;
+                    Action action = entry.Key;
                     action();
                 }
                 _executeActions = false;
@@ -34,9 +34,9 @@ namespace HyperionApi.Network
 
         bool _exists(string actionId)
         {
-            foreach (KeyValuePair<Action, string> kClass in _actions)
+            foreach (KeyValuePair<Action, string> entry in _actions)
             {
-                if (kClass.Value.Equals(actionId))
+                if (entry.Value.Equals(actionId))
                 {
                     return true;
                 }

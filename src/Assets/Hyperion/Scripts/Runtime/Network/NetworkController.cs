@@ -147,8 +147,7 @@ namespace HyperionApi.Network{
                 Debug.Log("Already logged");
                 return;
             }
-            string username = null;
-            username = DeviceIdentification.Instance.GetUserID();
+            string username = DeviceIdentification.Instance.GetUserID();
             if (string.IsNullOrEmpty( username )){
                 DebugTools.Print("Network: No ID. Register new", DebugTools.LogLevel.Warning);
                 Register();

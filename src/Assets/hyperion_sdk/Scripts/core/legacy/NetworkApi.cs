@@ -159,7 +159,7 @@ namespace HyperionApi
 			{
 				HandleFetchError();
 			}
-			else if (getc.State == State.SUCCESS)
+			else if (getc.State == State.SUCCESSFUL)
 			{
 				returnValue = getc.Value;
 			}
@@ -193,9 +193,9 @@ namespace HyperionApi
 			{
 				HandleFetchError();
 			}
-			else if (getc.State == State.SUCCESS && getc.Value != null)
+			else if (getc.State == State.SUCCESSFUL && getc.Value != null)
 			{
-				returnValue = (T)Convert.ChangeType(getc.Value, typeof(T));;
+				returnValue = getc.Value;
 			}
 			
 			return returnValue;
@@ -306,10 +306,6 @@ namespace HyperionApi
 			{
 				HandleFetchError();
 			}
-			else
-			{
-				ret.Value = (DateTime)Convert.ChangeType(ret.Value, typeof(DateTime));;
-			}
 			returnValue = ret.Value;
 			
 			return returnValue;
@@ -334,8 +330,7 @@ namespace HyperionApi
 			}
 			else
 			{
-				var time = (DateTime)Convert.ChangeType(ret.Value, typeof(DateTime));
-				returnValue = DateTime.Now.ToUniversalTime() - time;
+				returnValue = DateTime.Now.ToUniversalTime() - ret.Value;
 			}
 			return returnValue;
 		}
@@ -356,10 +351,6 @@ namespace HyperionApi
 			if (ret.State == State.FAILED)
 			{
 				HandleFetchError();
-			}
-			else
-			{
-				ret.Value = (DateTime)Convert.ChangeType(ret.Value, typeof(DateTime));;
 			}
 			returnValue = ret.Value;
 			
