@@ -107,7 +107,7 @@ public class GameHandler : MonoBehaviour
     private int causeOfDeath;
 
     private float arrowOffset;
-    private Material arrows1, arrows2;
+    private Material speedArrows, fuelArrows;
     private float fuelValue;
     private bool flagRisen;
     private bool flagPlaced;
@@ -127,7 +127,7 @@ public class GameHandler : MonoBehaviour
     private int totalGroundCoins;
     private int totalLevelBonusCoins;
 
-    private int oldLevelBonus;
+    private int oldLevelMax;
     private int fuelCount;
     private float startGameplayTime;
     private bool alreadyCrashed;
@@ -138,8 +138,8 @@ public class GameHandler : MonoBehaviour
     private bool watchedVideoForCoins;
     private bool firstTimePlayingStage;
     private bool upgradePossible;
-    string theWayYouSufferedEternally;
-    private string[] up;
+    string raceEndReason;
+    private string[] upgradeLevelKeys;
 
     public GameObject invisibleWall;
 
@@ -270,8 +270,8 @@ public class GameHandler : MonoBehaviour
         cannisterOffsets[3] = new float[0];
         cannisterOffsets[4] = new float[0];
 
-        arrows1 = speedMeterArrows.GetComponent<Image>().material;
-        arrows2 = fuelMeterArrows.GetComponent<Image>().material;
+        speedArrows = speedMeterArrows.GetComponent<Image>().material;
+        fuelArrows = fuelMeterArrows.GetComponent<Image>().material;
         notificationsType = new List<int>();
         notificationsAmount = new List<int>();
         levelNotificationTexts = new GameObject[6];
@@ -461,7 +461,7 @@ public class GameHandler : MonoBehaviour
 
         fuelCount = 0;
         startGameplayTime = Time.time;
-        oldLevelBonus = DataManager.player.Levels[DataManager.player.SelectedStage].Distance;
+        oldLevelMax = DataManager.player.Levels[DataManager.player.SelectedStage].Distance;
 
        if (DataManager.player.Levels[DataManager.player.SelectedStage].Distance <= 10)
         {
@@ -531,7 +531,7 @@ public class GameHandler : MonoBehaviour
             }
         }
 
-        nextLevelBonus = (int)(levelStartDistance + levelIncrementDistance * (Mathf.Floor(Mathf.Pow((float)currentLevelScore, 1.65f))));
+        nextLevelBonus = (int)(levelStartDistance + levelIncrementDistance * (Mathf.Floor(Mathf.Pow(currentLevelScore, 1.65f))));
 
         currentScore = 0;
         distancesText.GetComponent<Text>().text = currentScore.ToString() + " / " + nextLevelBonus.ToString() + " / " +
@@ -544,12 +544,12 @@ public class GameHandler : MonoBehaviour
 
         upgradePossible = false;
 
-        up = new string[4];
+        upgradeLevelKeys = new string[4];
         for (int i = 0; i < 4; i++)
         {
-            int up1Price1 = (int)(DataManager._instance.vehiclesUpgradesPrice[DataManager.player.SelectedCar][i] * Mathf.Pow((float)DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] + 2, 2));
+            int upgradePrice = (int)(DataManager._instance.vehiclesUpgradesPrice[DataManager.player.SelectedCar][i] * Mathf.Pow(DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] + 2, 2));
 
-            if (DataManager.player.Gold >= up1Price1)
+            if (DataManager.player.Gold >= upgradePrice)
             {
                 upgradePossible = true;
             }
@@ -563,41 +563,41 @@ public class GameHandler : MonoBehaviour
             switch(upgrades[i])
             {
                 case UpgradeType.Engine:
-                    up[i] = "current_engine_level";
+                    upgradeLevelKeys[i] = "current_engine_level";
                     break;
                 case UpgradeType.Suspensions:
-                    up[i] = "current_suspension_level";
+                    upgradeLevelKeys[i] = "current_suspension_level";
                     break;
                 case UpgradeType.Tracks:
-                    up[i] = "current_tracks_level";
+                    upgradeLevelKeys[i] = "current_tracks_level";
                     break;
                 case UpgradeType.Fuel:
-                    up[i] = "current_fuel_level";
+                    upgradeLevelKeys[i] = "current_fuel_level";
                     break;
                 case UpgradeType.AirControl:
-                    up[i] = "current_air_control_level";
+                    upgradeLevelKeys[i] = "current_air_control_level";
                     break;
                 case UpgradeType.Downforce:
-                    up[i] = "current_downforce_level";
+                    upgradeLevelKeys[i] = "current_downforce_level";
                     break;
                 case UpgradeType.FourByFour:
-                    up[i] = "current_four_by_four_level";
+                    upgradeLevelKeys[i] = "current_four_by_four_level";
                     break;
                 case UpgradeType.Chasis:
-                    up[i] = "current_chasis_level";
+                    upgradeLevelKeys[i] = "current_chasis_level";
                     break;
             }
         }
 
-        string event1 = "race_start";
-        Dictionary<string, object> data1 = new Dictionary<string, object>
+        string eventName = "race_start";
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "car_selected", DataManager._instance.vehicleTitle[DataManager.player.SelectedCar] },
             { "stage_name", DataManager._instance.stageTitle[DataManager.player.SelectedStage] },
-            { up[0], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][0] },
-            { up[1], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][1] },
-            { up[2], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][2] },
-            { up[3], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][3] },
+            { upgradeLevelKeys[0], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][0] },
+            { upgradeLevelKeys[1], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][1] },
+            { upgradeLevelKeys[2], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][2] },
+            { upgradeLevelKeys[3], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][3] },
             { "car_recently_upgraded", GUIManager._instance.recentlyUpgraded },
             { "was_upgrade_possible_before", upgradePossible },
             { "current_max_distance", DataManager.player.Levels[DataManager.player.SelectedStage].Distance },
@@ -605,7 +605,7 @@ public class GameHandler : MonoBehaviour
             { "race_index", DataManager.player.RaceIndex },
             { "app_version", DataManager._instance.AppVersion }
         };
-        LogEvent(event1, data1);
+        LogEvent(eventName, eventData);
 
         if(!DataManager.player.CrashedForFirstTime)
         {
@@ -756,8 +756,8 @@ public class GameHandler : MonoBehaviour
         {
             DataManager.player.StagesOwned[1] = true;
 
-            string event5 = "stage_bought";
-            Dictionary<string, object> data5 = new Dictionary<string, object>
+            string eventName = "stage_bought";
+            Dictionary<string, object> eventData = new Dictionary<string, object>
             {
                 { "stage_name", DataManager._instance.stageTitle[1] },
                 { "stage_cost", 0 },
@@ -765,7 +765,7 @@ public class GameHandler : MonoBehaviour
                 { "last_race_index", DataManager.player.RaceIndex },
                 { "app_version", DataManager._instance.AppVersion }
             };
-            LogEvent(event5, data5);
+            LogEvent(eventName, eventData);
             GUIManager._instance.ShowStageReward(1);
             DataManager.Save();
         }
@@ -774,8 +774,8 @@ public class GameHandler : MonoBehaviour
         {
             DataManager.player.VehiclesOwned[1] = true;
 
-            string event6 = "car_bought";
-            Dictionary<string, object> data6 = new Dictionary<string, object>
+            string eventName = "car_bought";
+            Dictionary<string, object> eventData = new Dictionary<string, object>
             {
                 { "car_name", DataManager._instance.vehicleTitle[1] },
                 { "car_cost", 0 },
@@ -783,7 +783,7 @@ public class GameHandler : MonoBehaviour
                 { "last_race_index", DataManager.player.RaceIndex },
                 { "app_version", DataManager._instance.AppVersion }
             };
-            LogEvent(event6, data6);
+            LogEvent(eventName, eventData);
             GUIManager._instance.ShowCarReward(1);
             DataManager.Save();
         }
@@ -843,7 +843,7 @@ public class GameHandler : MonoBehaviour
                 break;
         }
 
-        theWayYouSufferedEternally = happening;
+        raceEndReason = happening;
 
         if (newLevelReached)
         {
@@ -904,7 +904,7 @@ public class GameHandler : MonoBehaviour
                 if (levelFinishedCanvas.transform.GetChild(0).GetChild(i).gameObject.activeSelf)
                 {
                     levelFinishedCanvas.transform.GetChild(0).GetChild(i).GetComponent<RectTransform>().anchoredPosition =
-                    new Vector2((float)(-totalMedals * 75 + 75 + j * 150), -22f);
+                    new Vector2(-totalMedals * 75 + 75 + j * 150, -22f);
                     levelFinishedCanvas.transform.GetChild(0).GetChild(i).GetComponent<Bounceback>().animStart();
                     j++;
                 }
@@ -966,22 +966,22 @@ public class GameHandler : MonoBehaviour
 
     public void ShareOnSocials()
     {
-        Dictionary<string, object> data7 = new Dictionary<string, object>
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "total_coins_collected", coinsCollected },
             { "distance_travelled", currentScore },
             { "has_max_improved", highScoreAchieved },
-            { "old_level_max", oldLevelBonus },
+            { "old_level_max", oldLevelMax },
             { "new_level_max", DataManager.player.Levels[DataManager.player.SelectedStage].Distance },
-            { "end_race_reason", theWayYouSufferedEternally },
+            { "end_race_reason", raceEndReason },
             { "car_selected", DataManager._instance.vehicleTitle[DataManager.player.SelectedCar] },
             { "stage_name", DataManager._instance.stageTitle[DataManager.player.SelectedStage] },
             { "current_coins", DataManager.player.Gold },
             { "race_index", DataManager.player.RaceIndex },
             { "app_version", DataManager._instance.AppVersion }
         };
-        string event7 = "share_score";
-        LogEvent(event7, data7);
+        string eventName = "share_score";
+        LogEvent(eventName, eventData);
         StartCoroutine("ShareOnSocialsIE");
     }
 
@@ -1272,8 +1272,6 @@ public class GameHandler : MonoBehaviour
         DataManager.player.Gold += coinsCollected;
         DataManager.player.coinsEarned += coinsCollected;
 
-        float oldPosition = player.transform.position.x;
-
         watchedVideoForCoins = true;
         loadLevel("back");
     }
@@ -1507,8 +1505,8 @@ public class GameHandler : MonoBehaviour
             {
                 arrowOffset += 1;
             }
-            arrows1.SetFloat("_ParallaxOffset", arrowOffset);
-            arrows2.SetFloat("_ParallaxOffset", 1 - arrowOffset);
+            speedArrows.SetFloat("_ParallaxOffset", arrowOffset);
+            fuelArrows.SetFloat("_ParallaxOffset", 1 - arrowOffset);
 
             if (showHudCanvas)
             {
@@ -1698,7 +1696,7 @@ public class GameHandler : MonoBehaviour
                     {
                         newLevelReached = true;
                         currentLevelScore++;
-                        nextLevelBonus = levelStartDistance + levelIncrementDistance * (int)Mathf.Floor(Mathf.Pow((float)currentLevelScore, 1.65f));
+                        nextLevelBonus = levelStartDistance + levelIncrementDistance * (int)Mathf.Floor(Mathf.Pow(currentLevelScore, 1.65f));
                         DataManager.player.GetStageData(DataManager.player.SelectedStage).Level = currentLevelScore;
                         int gold = (5000 + 7500 * (currentLevelScore - 2)) / 10;
                         showLevelReachedNotification(gold);
@@ -2196,7 +2194,7 @@ public class GameHandler : MonoBehaviour
                                     "Reach " + 
                                     (levelStartDistance + levelIncrementDistance *
                                                                             (Mathf.Floor(Mathf.Pow(
-                                        (float) DataManager.player.Levels[DataManager.player.SelectedStage].Level, 1.65f)))) + "m";
+                                        DataManager.player.Levels[DataManager.player.SelectedStage].Level, 1.65f)))) + "m";
 
         levelReachedNotification.transform.GetChild(1).transform.GetChild(1).GetComponent<Text>().text =
                                     "+" + gold;
@@ -2236,14 +2234,14 @@ public class GameHandler : MonoBehaviour
 
     public void FileReportRaceEnd(string reason)
     {
-        Dictionary<string, object> data4 = new Dictionary<string, object>
+        Dictionary<string, object> eventData = new Dictionary<string, object>
         {
             { "car_selected", DataManager._instance.vehicleTitle[DataManager.player.SelectedCar] },
             { "stage_name", DataManager._instance.stageTitle[DataManager.player.SelectedStage] },
-            { up[0], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][0] },
-            { up[1], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][1] },
-            { up[2], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][2] },
-            { up[3], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][3] },
+            { upgradeLevelKeys[0], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][0] },
+            { upgradeLevelKeys[1], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][1] },
+            { upgradeLevelKeys[2], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][2] },
+            { upgradeLevelKeys[3], DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][3] },
             { "car_recently_upgraded", GUIManager._instance.recentlyUpgraded },
             { "was_upgrade_possible_before", upgradePossible },
             { "current_level_max", DataManager.player.Levels[DataManager.player.SelectedStage].Distance },
@@ -2258,7 +2256,7 @@ public class GameHandler : MonoBehaviour
             { "total_coins_collected", coinsCollected },
             { "distance_travelled", currentScore },
             { "has_max_improved", highScoreAchieved },
-            { "old_level_max", oldLevelBonus },
+            { "old_level_max", oldLevelMax },
             { "reason", reason },
             { "duration", Mathf.FloorToInt(Time.time - startGameplayTime) },
             { "current_coins", DataManager.player.Gold },
@@ -2269,30 +2267,30 @@ public class GameHandler : MonoBehaviour
             { "app_version", DataManager._instance.AppVersion }
         };
 
-        theWayYouSufferedEternally = reason;
+        raceEndReason = reason;
 
         if(reason != "restarted")
         {
-            data4.Add("double_coins_possible", highScoreAchieved);
+            eventData.Add("double_coins_possible", highScoreAchieved);
         }
 
         if(highScoreAchieved)
         {
-            data4.Add("new_level_max", previousBest);
+            eventData.Add("new_level_max", previousBest);
         }
 
         if(continueUsed)
         {
             if(usedVideo)
             {
-                data4.Add("continue_type", "watched video");
+                eventData.Add("continue_type", "watched video");
             }
 
-            data4.Add("continue_distance", continueDistance);
+            eventData.Add("continue_distance", continueDistance);
         }
 
-        string event4 = "race_end";
-        LogEvent(event4, data4);
+        string eventName = "race_end";
+        LogEvent(eventName, eventData);
 
     }
 }
