@@ -152,7 +152,7 @@ public class SimpleControlVehicle : MonoBehaviour
         dust = transform.GetComponentsInChildren<ParticleSystem>();
 
 
-        rigidBody.centerOfMass = (Vector2)transform.FindChild("CenterOfMass").transform.localPosition;
+        rigidBody.centerOfMass = transform.FindChild("CenterOfMass").transform.localPosition;
 
 
         alive = true;
@@ -205,7 +205,7 @@ public class SimpleControlVehicle : MonoBehaviour
         {
             switch (upgrades[i])
             {
-                case (2):
+                case (int)UpgradeType.Tracks:
                     if (DataManager.player.SelectedStage != 3)
                     {
                         groundMat.bounciness = Mathf.Clamp01((0.05f - (0.04f * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
@@ -217,26 +217,26 @@ public class SimpleControlVehicle : MonoBehaviour
                         groundMat.friction = Mathf.Clamp01((0.6f + (0.03f * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                     }
                     break;
-                case (3):
+                case (int)UpgradeType.AirControl:
                     frontForce *= ((0.44f) + (0.4f * Mathf.Log(4 + DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                     backForce = frontForce;
                     break;
-                case (0):
+                case (int)UpgradeType.Engine:
                     maxSpeed *= ((0.44f) + (0.4f * Mathf.Log(4 + DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                     break;
-                case (1):
+                case (int)UpgradeType.Suspensions:
                     wheelOptions.frequency *= (0.66f + (1f / (DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] + 3)));
                     break;
-                case (4):
+                case (int)UpgradeType.Fuel:
                     maxFuel += (DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] * 2);
                     break;
-                case (5):
+                case (int)UpgradeType.Chasis:
                     rigidBody.centerOfMass = rigidBody.centerOfMass + (Vector2.down * 0.15f) * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i];
                     break;
-                case (6):
+                case (int)UpgradeType.Downforce:
                     rigidBody.gravityScale *= (0.44f) + (0.65f * (Mathf.Log(4 + DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                     break;
-                case (7):
+                case (int)UpgradeType.FourByFour:
                     is4x4 = true;
                     mul4x4 = ((DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i] / 13f)*0.67f+0.33f);
                     break;
@@ -343,50 +343,50 @@ public class SimpleControlVehicle : MonoBehaviour
 
         if (alive)
         {
-            Vector2 rightForce = rigidBodyRight.velocity;
-            Vector2 leftForce = rigidBodyLeft.velocity;
+            Vector2 rightVelocity = rigidBodyRight.velocity;
+            Vector2 leftVelocity = rigidBodyLeft.velocity;
 
-            if ((prevVelRight - rightForce).magnitude >= (prevVelLeft - leftForce).magnitude)
+            if ((prevVelRight - rightVelocity).magnitude >= (prevVelLeft - leftVelocity).magnitude)
             {
-                if ((prevVelRight - rightForce).magnitude > 20)
+                if ((prevVelRight - rightVelocity).magnitude > 20)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(24).GetComponent<AudioSource>().Play();
-                    prevVelRight = rightForce;
+                    prevVelRight = rightVelocity;
                 }                    
-                else if ((prevVelRight - rightForce).magnitude > 13.5)
+                else if ((prevVelRight - rightVelocity).magnitude > 13.5)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(23).GetComponent<AudioSource>().Play();
-                    prevVelRight = rightForce;
+                    prevVelRight = rightVelocity;
                 }                   
-                else if ((prevVelRight - rightForce).magnitude > 7)
+                else if ((prevVelRight - rightVelocity).magnitude > 7)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(22).GetComponent<AudioSource>().Play();
-                    prevVelRight = rightForce;
+                    prevVelRight = rightVelocity;
                 }                    
-                prevVelRight = rightForce;
+                prevVelRight = rightVelocity;
             }
 
-            if ((prevVelLeft - leftForce).magnitude > (prevVelRight - rightForce).magnitude)
+            if ((prevVelLeft - leftVelocity).magnitude > (prevVelRight - rightVelocity).magnitude)
             {
-                if ((prevVelLeft - leftForce).magnitude > 20)
+                if ((prevVelLeft - leftVelocity).magnitude > 20)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(24).GetComponent<AudioSource>().Play();
-                    prevVelLeft = leftForce;
+                    prevVelLeft = leftVelocity;
                 }
-                else if ((prevVelLeft - leftForce).magnitude > 13.5)
+                else if ((prevVelLeft - leftVelocity).magnitude > 13.5)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(23).GetComponent<AudioSource>().Play();
-                    prevVelLeft = leftForce;
+                    prevVelLeft = leftVelocity;
                 }
-                else if ((prevVelLeft - leftForce).magnitude > 7)
+                else if ((prevVelLeft - leftVelocity).magnitude > 7)
                 {
                     GameHandler._instance.audioSources.transform.GetChild(22).GetComponent<AudioSource>().Play();
-                    prevVelLeft = leftForce;
+                    prevVelLeft = leftVelocity;
                 }
-                prevVelLeft = leftForce;
+                prevVelLeft = leftVelocity;
             }
-            prevVelRight = rightForce;
-            prevVelLeft = leftForce;
+            prevVelRight = rightVelocity;
+            prevVelLeft = leftVelocity;
 
 
 
@@ -1090,7 +1090,7 @@ public class SimpleControlVehicle : MonoBehaviour
                 transform.GetChild(4).gameObject.SetActive(true);
                 if (DataManager.player.SelectedCar != 10)
                 {
-                    transform.GetChild(4).GetComponent<SpriteRenderer>().color = new Color(stageColor.r, stageColor.g, stageColor.b, stageColor.a);
+                    transform.GetChild(4).GetComponent<SpriteRenderer>().color = stageColor;
                 }
                 transform.GetChild(5).gameObject.SetActive(true);
                 transform.GetChild(9).gameObject.SetActive(false);
@@ -1126,7 +1126,7 @@ public class SimpleControlVehicle : MonoBehaviour
                 transform.GetChild(4).gameObject.SetActive(true);
                 if (DataManager.player.SelectedCar != 10)
                 {
-                    transform.GetChild(4).GetComponent<SpriteRenderer>().color = new Color(stageColor.r, stageColor.g, stageColor.b, stageColor.a);
+                    transform.GetChild(4).GetComponent<SpriteRenderer>().color = stageColor;
                 }
                 transform.GetChild(5).gameObject.SetActive(true);
                 transform.GetChild(9).gameObject.SetActive(false);
@@ -1171,7 +1171,7 @@ public class SimpleControlVehicle : MonoBehaviour
             transform.GetChild(4).gameObject.SetActive(false);
             if (DataManager.player.SelectedCar != 10)
             {
-                transform.GetChild(4).GetComponent<SpriteRenderer>().color = new Color(stageColor.r, stageColor.g, stageColor.b, stageColor.a);
+                transform.GetChild(4).GetComponent<SpriteRenderer>().color = stageColor;
             }
             transform.GetChild(5).gameObject.SetActive(false);
             transform.GetChild(9).gameObject.SetActive(true);
@@ -1196,7 +1196,7 @@ public class SimpleControlVehicle : MonoBehaviour
     {
         if (DataManager.player.SelectedCar != 10)
         {
-            transform.root.FindChild("Red_Car_Sprite").GetComponent<SpriteRenderer>().color = new Color(stageColor.r, stageColor.g, stageColor.b, stageColor.a);
+            transform.root.FindChild("Red_Car_Sprite").GetComponent<SpriteRenderer>().color = stageColor;
         }
     }
 
