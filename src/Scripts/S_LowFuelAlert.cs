@@ -12,6 +12,6 @@ public class S_LowFuelAlert : MonoBehaviour {
 		GameHandler._instance.audioSources.transform.GetChild(42).GetComponent<AudioSource>().Play();
 	}
 	public void StopAlertSound(){
-		GameHandler._instance.audioSources.transform.GetChild(42).GetComponent<AudioSource>().Stop();;
+		GameHandler._instance.audioSources.transform.GetChild(42).GetComponent<AudioSource>().Stop();
 	}
 }

@@ -54,7 +54,7 @@ public class S_MainMenuCarSpawn : MonoBehaviour {
 		} else {
 			if (vol < 0.6f) {
 				if (vehicle != null) {
-					vol+= Time.deltaTime *0.2f*vehicle.transform.localPosition.x;;
+					vol+= Time.deltaTime *0.2f*vehicle.transform.localPosition.x;
 				}
 			} else
 				vol = 0.7f;

@@ -68,9 +68,9 @@ public class GUIManager : MonoBehaviour {
 	private string[] upgradeDescription;
 	private GameObject buttons;
 	private Vector3 temp;
-	private Vector3 loc;
-	private Vector3 loc1;
-	private Vector3 loc2;
+	private Vector3 vehiclesOrigin;
+	private Vector3 stagesOrigin;
+	private Vector3 upgradesOrigin;
 	private int previousCurrentVehicle;
 	private int previousCurrentStage;
 	private bool fadeOut = false;
@@ -168,8 +168,8 @@ public class GUIManager : MonoBehaviour {
 		fadeImage.transform.parent.parent.gameObject.SetActive(true);
 		stageTouchOffset=(DataManager.player.SelectedStage)*-600;
 		vehicleTouchOffset=(DataManager.player.SelectedCar)*-600;
-		loc = new Vector3(600,0,0);
-		loc1 = new Vector3(600,0,0);
+		vehiclesOrigin = new Vector3(600,0,0);
+		stagesOrigin = new Vector3(600,0,0);
 		vehicles.transform.localPosition = new Vector3 (600,1200,0);
 		stages.transform.localPosition = new Vector3 (600,1200,0);
 		upgradeCanvas.transform.GetChild(0).transform.localPosition = new Vector3(0,1200,0);
@@ -184,7 +184,7 @@ public class GUIManager : MonoBehaviour {
 
 		Time.timeScale=1;
 		fadeImage.GetComponent<Image>().sprite = PrefabManager.Instance.loadingTexts [DataManager.selectedLoadingText];
-		loc2=new Vector3(0,0,0);
+		upgradesOrigin=new Vector3(0,0,0);
 		UpdateSoundAndMusicButtons ();
 		prevMousePos=Input.mousePosition.x;
 		prevMousePosY=Input.mousePosition.y;
@@ -587,13 +587,13 @@ public class GUIManager : MonoBehaviour {
 		}
 
 		if (vehicleCanvas.activeSelf && !unlockVehicleCanvas.activeSelf) {
-			vehicles.transform.localPosition = Vector3.LerpUnclamped(vehicles.transform.localPosition, loc + new Vector3(vehicleTouchOffset, (1 - vehiclesFade) * (1 - vehiclesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
+			vehicles.transform.localPosition = Vector3.LerpUnclamped(vehicles.transform.localPosition, vehiclesOrigin + new Vector3(vehicleTouchOffset, (1 - vehiclesFade) * (1 - vehiclesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
 		}
 		if (upgradeCanvas.activeSelf && !upgradeVehicleCanvas.activeSelf) {
-			upgradeCanvas.transform.GetChild(0).transform.localPosition = Vector3.LerpUnclamped(upgradeCanvas.transform.GetChild(0).transform.localPosition, loc2 + new Vector3(0, (1 - upgradesFade) * (1 - upgradesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
+			upgradeCanvas.transform.GetChild(0).transform.localPosition = Vector3.LerpUnclamped(upgradeCanvas.transform.GetChild(0).transform.localPosition, upgradesOrigin + new Vector3(0, (1 - upgradesFade) * (1 - upgradesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
 		}
 		if (stageCanvas.activeSelf && !unlockStageCanvas.activeSelf) {
-			stages.transform.localPosition = Vector3.LerpUnclamped(stages.transform.localPosition, loc1 + new Vector3(stageTouchOffset, (1 - stagesFade) * (1 - stagesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
+			stages.transform.localPosition = Vector3.LerpUnclamped(stages.transform.localPosition, stagesOrigin + new Vector3(stageTouchOffset, (1 - stagesFade) * (1 - stagesFade) * 1200, 0), Mathf.Clamp01(Time.deltaTime*10f));
 		}
 		fadeDeltaTouch = Mathf.Lerp (fadeDeltaTouch, 0, Time.deltaTime);
 		if (Input.touchCount > 0 && vehicleCanvas.activeSelf && !unlockVehicleCanvas.activeSelf) {
@@ -855,7 +855,7 @@ public class GUIManager : MonoBehaviour {
 					audioSources.transform.GetChild (8).GetComponent<AudioSource> ().Play ();
 					showPopup = true;
 					unlockVehicleCanvas.transform.GetChild (1).GetComponent<Bounceback> ().animStart ();
-					unlockVehicleCanvas.transform.GetChild (1).transform.GetChild (2).GetComponent<Text> ().text = DataManager._instance.vehicleTitle [DataManager.player.SelectedCar].ToString ();
+					unlockVehicleCanvas.transform.GetChild (1).transform.GetChild (2).GetComponent<Text> ().text = DataManager._instance.vehicleTitle [DataManager.player.SelectedCar];
 					unlockVehicleCanvas.transform.GetChild (1).transform.GetChild (3).GetComponent<Image> ().sprite = vehicleThumbnails [DataManager.player.SelectedCar];
 					if (DataManager.player.Gold <= 0) {
 						unlockVehicleCanvas.transform.GetChild (1).transform.GetChild (5).GetComponent<Text> ().text = DataManager.player.Gold.ToString ();
@@ -1359,11 +1359,11 @@ public class GUIManager : MonoBehaviour {
 
 		if (index != coinsSelectedIndex) {
 			coinsSelectedIndex = index;
-			float severalDigitsPrice = (float)float.Parse (p, System.Globalization.NumberStyles.Currency);
+			float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 			string currency = "$";
-			for(int foo=0; foo < p.Length; foo++) {
-				if (!char.IsDigit(p[foo])){
-					currency = p.Substring(foo,1);
+			for(int i=0; i < p.Length; i++) {
+				if (!char.IsDigit(p[i])){
+					currency = p.Substring(i,1);
 				}
 			}
 			string sname = "coin_pack";
@@ -1404,11 +1404,11 @@ public class GUIManager : MonoBehaviour {
 				upgradeInfo ();
 			}
 
-			float severalDigitsPrice = (float)float.Parse (p, System.Globalization.NumberStyles.Currency);
+			float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 			string currency = "$";
-			for(int foo=0; foo < p.Length; foo++) {
-				if (!char.IsDigit(p[foo])){
-					currency = p.Substring(foo,1);
+			for(int i=0; i < p.Length; i++) {
+				if (!char.IsDigit(p[i])){
+					currency = p.Substring(i,1);
 				}
 			}
 			string sname = "coin_pack";
@@ -1464,11 +1464,11 @@ public class GUIManager : MonoBehaviour {
 		}
 		DataManager.player.Gold += c;
 		ShowNotification ("Purchase complete!", "You've successfully completed your purchase!");
-		float severalDigitsPrice = (float)float.Parse (p, System.Globalization.NumberStyles.Currency);
+		float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 		string currency = "$";
-		for(int foo=0; foo < p.Length; foo++) {
-			if (!char.IsDigit(p[foo])){
-				currency = p.Substring(foo,1);
+		for(int i=0; i < p.Length; i++) {
+			if (!char.IsDigit(p[i])){
+				currency = p.Substring(i,1);
 			}
 		}
 		string sname = "coin_pack";
@@ -1510,11 +1510,11 @@ public class GUIManager : MonoBehaviour {
 			p = Hyperion.Payment.getPrice("3000000 coins");
 			break;
 		}
-		float severalDigitsPrice = (float)float.Parse (p, System.Globalization.NumberStyles.Currency);
+		float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 		string currency = "$";
-		for(int foo=0; foo < p.Length; foo++) {
-			if (!char.IsDigit(p[foo])){
-				currency = p.Substring(foo,1);
+		for(int i=0; i < p.Length; i++) {
+			if (!char.IsDigit(p[i])){
+				currency = p.Substring(i,1);
 			}
 		}
 		string sname = "coin_pack";
@@ -1582,7 +1582,7 @@ public class GUIManager : MonoBehaviour {
 					audioSources.transform.GetChild (8).GetComponent<AudioSource> ().Play ();
 					unlockStageCanvas.transform.GetChild (1).GetComponent<Bounceback> ().animStart ();
 					showPopup = true;
-					unlockStageCanvas.transform.GetChild (1).transform.GetChild (2).GetComponent<Text> ().text = DataManager._instance.StageTitle [DataManager.player.SelectedStage].ToString ();
+					unlockStageCanvas.transform.GetChild (1).transform.GetChild (2).GetComponent<Text> ().text = DataManager._instance.StageTitle [DataManager.player.SelectedStage];
 					unlockStageCanvas.transform.GetChild (1).transform.GetChild (3).GetComponent<Image> ().sprite = stageThumbnails [DataManager.player.SelectedStage];
 					if (DataManager.player.Gold <= 0) {
 						unlockStageCanvas.transform.GetChild (1).transform.GetChild (5).GetComponent<Text> ().text = DataManager.player.Gold.ToString ();
@@ -1638,7 +1638,7 @@ public class GUIManager : MonoBehaviour {
 
 	public void LogChooseStage(){
 		bool upgradesPossible = false;
-		string[] upgradeStrings = new string[4];
+		string[] upgradeLevelKeys = new string[4];
 		for(int i = 0; i < 4; i++){
 			if(DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [i] < DataManager._instance.vehiclesUpgradesMax [DataManager.player.SelectedCar] [i])
 			{
@@ -1657,28 +1657,28 @@ public class GUIManager : MonoBehaviour {
 
 			switch(upgradeTypes[i]){
 			case UpgradeType.Engine:
-				upgradeStrings [i] = "current_engine_level";
+				upgradeLevelKeys [i] = "current_engine_level";
 				break;
 			case UpgradeType.Suspensions:
-				upgradeStrings [i] = "current_suspension_level";
+				upgradeLevelKeys [i] = "current_suspension_level";
 				break;
 			case UpgradeType.Tracks:
-				upgradeStrings [i] = "current_tracks_level";
+				upgradeLevelKeys [i] = "current_tracks_level";
 				break;
 			case UpgradeType.Fuel:
-				upgradeStrings [i] = "current_fuel_level";
+				upgradeLevelKeys [i] = "current_fuel_level";
 				break;
 			case UpgradeType.AirControl:
-				upgradeStrings [i] = "current_air_control_level";
+				upgradeLevelKeys [i] = "current_air_control_level";
 				break;
 			case UpgradeType.Downforce:
-				upgradeStrings [i] = "current_downforce_level";
+				upgradeLevelKeys [i] = "current_downforce_level";
 				break;
 			case UpgradeType.FourByFour:
-				upgradeStrings [i] = "current_four_by_four_level";
+				upgradeLevelKeys [i] = "current_four_by_four_level";
 				break;
 			case UpgradeType.Chasis:
-				upgradeStrings [i] = "current_chasis_level";
+				upgradeLevelKeys [i] = "current_chasis_level";
 				break;
 			}
 		}
@@ -1687,10 +1687,10 @@ public class GUIManager : MonoBehaviour {
 		Dictionary<string, object> eventData = new Dictionary<string, object>();
 		eventData.Add("car_selected", DataManager._instance.vehicleTitle[DataManager.player.SelectedCar]);
 		eventData.Add("stage_selected", DataManager._instance.stageTitle[DataManager.player.SelectedStage]);
-		eventData.Add(upgradeStrings [0], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [0]);
-		eventData.Add(upgradeStrings [1], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [1]);
-		eventData.Add(upgradeStrings [2], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [2]);
-		eventData.Add(upgradeStrings [3], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [3]);
+		eventData.Add(upgradeLevelKeys [0], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [0]);
+		eventData.Add(upgradeLevelKeys [1], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [1]);
+		eventData.Add(upgradeLevelKeys [2], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [2]);
+		eventData.Add(upgradeLevelKeys [3], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [3]);
 		eventData.Add("upgrades_left", DataManager._instance.vehiclesUpgradesMax [DataManager.player.SelectedCar] [0] - DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [0] +
 		DataManager._instance.vehiclesUpgradesMax [DataManager.player.SelectedCar] [1] - DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [1] +
 		DataManager._instance.vehiclesUpgradesMax [DataManager.player.SelectedCar] [2] - DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [2] +
@@ -2128,7 +2128,7 @@ public class GUIManager : MonoBehaviour {
 	public void buyUpgrade(bool free) {
 		string upgradeString = string.Empty;
 		int upgradeCost = (int) (DataManager._instance.vehiclesUpgradesPrice [DataManager.player.SelectedCar] [upgrade] * (Mathf.Pow(DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [upgrade]+2 , 2)));
-		string[] upgradeStrings = new string[4];
+		string[] upgradeLevelKeys = new string[4];
 		for(int i = 0; i < 4; i++){
 			UpgradeType[] upgradeTypes = new UpgradeType[4];
 
@@ -2139,49 +2139,49 @@ public class GUIManager : MonoBehaviour {
 
 			switch(upgradeTypes[i]){
 			case UpgradeType.Engine:
-				upgradeStrings [i] = "current_engine_level";
+				upgradeLevelKeys [i] = "current_engine_level";
 				if(i == upgrade){
 					upgradeString = "engine";
 				}
 				break;
 			case UpgradeType.Suspensions:
-				upgradeStrings [i] = "current_suspension_level";
+				upgradeLevelKeys [i] = "current_suspension_level";
 				if(i == upgrade){
 					upgradeString = "suspension";
 				}
 				break;
 			case UpgradeType.Tracks:
-				upgradeStrings [i] = "current_tracks_level";
+				upgradeLevelKeys [i] = "current_tracks_level";
 				if(i == upgrade){
 					upgradeString = "tracks";
 				}
 				break;
 			case UpgradeType.Fuel:
-				upgradeStrings [i] = "current_fuel_level";
+				upgradeLevelKeys [i] = "current_fuel_level";
 				if(i == upgrade){
 					upgradeString = "fuel";
 				}
 				break;
 			case UpgradeType.AirControl:
-				upgradeStrings [i] = "current_air_control_level";
+				upgradeLevelKeys [i] = "current_air_control_level";
 				if(i == upgrade){
 					upgradeString = "air_control";
 				}
 				break;
 			case UpgradeType.Downforce:
-				upgradeStrings [i] = "current_downforce_level";
+				upgradeLevelKeys [i] = "current_downforce_level";
 				if(i == upgrade){
 					upgradeString = "downforce";
 				}
 				break;
 			case UpgradeType.FourByFour:
-				upgradeStrings [i] = "current_four_by_four_level";
+				upgradeLevelKeys [i] = "current_four_by_four_level";
 				if(i == upgrade){
 					upgradeString = "four_by_four";
 				}
 				break;
 			case UpgradeType.Chasis:
-				upgradeStrings [i] = "current_chasis_level";
+				upgradeLevelKeys [i] = "current_chasis_level";
 				if(i == upgrade){
 					upgradeString = "chasis";
 				}
@@ -2214,10 +2214,10 @@ public class GUIManager : MonoBehaviour {
 		string sname = "vehicle_upgrade_bought";
 		Dictionary<string, object> eventData = new Dictionary<string, object>();
 		eventData.Add("car_selected", DataManager._instance.vehicleTitle[DataManager.player.SelectedCar]);
-		eventData.Add(upgradeStrings[0], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [0]);
-		eventData.Add(upgradeStrings[1], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [1]);
-		eventData.Add(upgradeStrings[2], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [2]);
-		eventData.Add(upgradeStrings[3], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [3]);
+		eventData.Add(upgradeLevelKeys[0], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [0]);
+		eventData.Add(upgradeLevelKeys[1], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [1]);
+		eventData.Add(upgradeLevelKeys[2], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [2]);
+		eventData.Add(upgradeLevelKeys[3], DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [3]);
 		eventData.Add("upgrade_type", upgradeString);
 		eventData.Add("upgrade_cost", upgradeCost);
 		eventData.Add("upgrade_new_level", DataManager.player.VehiclesUpgrades [DataManager.player.SelectedCar] [upgrade]);
@@ -2232,8 +2232,8 @@ public class GUIManager : MonoBehaviour {
 	public void allignOffsets(){
 		stageTouchOffset = currentStage*-600;
 		vehicleTouchOffset = currentVehicle*-600;
-		stages.transform.localPosition = loc1 + new Vector3(stageTouchOffset, stages.transform.localPosition.y, 0f);
-		vehicles.transform.localPosition = loc + new Vector3(vehicleTouchOffset, vehicles.transform.localPosition.y, 0f);
+		stages.transform.localPosition = stagesOrigin + new Vector3(stageTouchOffset, stages.transform.localPosition.y, 0f);
+		vehicles.transform.localPosition = vehiclesOrigin + new Vector3(vehicleTouchOffset, vehicles.transform.localPosition.y, 0f);
 	}
 	
 	public void addCoin(int amount){
@@ -2392,13 +2392,12 @@ public class GUIManager : MonoBehaviour {
 				achievements.transform.GetChild (a).transform.GetChild (2).gameObject.SetActive (true);
 				achievements.transform.GetChild (a).transform.GetChild (1).gameObject.SetActive (false);
 			} else {
-				float b = 0;
-				b = DataManager.player.achievementsAmount[a]*100/DataManager._instance.achievementsMaxAmount[a];
-				achievements.transform.GetChild (a).transform.GetChild (1).GetComponent<Image>().fillAmount = Mathf.Clamp(b / 100f, 0.01f, 1f);
-				if (b >= 100) {
+				float percent = DataManager.player.achievementsAmount[a]*100/DataManager._instance.achievementsMaxAmount[a];
+				achievements.transform.GetChild (a).transform.GetChild (1).GetComponent<Image>().fillAmount = Mathf.Clamp(percent / 100f, 0.01f, 1f);
+				if (percent >= 100) {
 					achievements.transform.GetChild (a).transform.GetChild (1).GetChild (0).GetComponent<Text>().text = "100%";
 				} else {
-					achievements.transform.GetChild (a).transform.GetChild (1).GetChild (0).GetComponent<Text>().text = b + "%";
+					achievements.transform.GetChild (a).transform.GetChild (1).GetChild (0).GetComponent<Text>().text = percent + "%";
 				}
 			}
 		}
@@ -2622,7 +2621,7 @@ public class GUIManager : MonoBehaviour {
 
 	public void WatchVideoComplete(){
 		audioMixer.GetComponent<MixLevels> ().TurnOnMaster ();
-		if (!(GameHandler._instance.Player != null)) {
+		if (GameHandler._instance.Player == null) {
 			string sname = "video_ad_watched";
 			Dictionary<string, object> eventData = new Dictionary<string, object>();
 			eventData.Add("status", "finished");
