@@ -168,7 +168,11 @@ namespace UnityEngine {
             if (obj.destroyed) return;
             var go = obj as GameObject;
             if (go == null) {
-                var c = (Component)obj;
+                var c = obj as Component;
+                if (c == null) {
+                    obj.destroyed = true;
+                    return;
+                }
                 if (c is Transform) {
                     DestroyNow(c.gameObject);
                     return;

@@ -150,6 +150,7 @@ namespace HyperionApi
 
 			// Encode the texture into PNG format.
             var screenshot = tex.EncodeToPNG();
+			Destroy( tex );
 
 			// Create a Web Form
 			var wwwForm = new WWWForm();

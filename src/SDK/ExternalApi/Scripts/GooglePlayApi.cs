@@ -28,7 +28,9 @@ namespace HyperionApi {
             if(Social.localUser.authenticated) {
                 Social.ShowLeaderboardUI();
             } else {
-                OnLoginSucessfully += () => { Social.ShowLeaderboardUI(); };
+                System.Action show = null;
+                show = () => { OnLoginSucessfully -= show; Social.ShowLeaderboardUI(); };
+                OnLoginSucessfully += show;
                 LoginDialog();
             }
         }

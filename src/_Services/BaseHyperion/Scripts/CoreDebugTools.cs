@@ -11,7 +11,8 @@ namespace HyperionApi
         public bool calrolioLog = true;
         public void Start()
         {
-            Instance = this;
+            if (!Instance)
+                Instance = this;
         }
         void Awake()
         {

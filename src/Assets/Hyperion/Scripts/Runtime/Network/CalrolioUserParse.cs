@@ -60,7 +60,7 @@ namespace HyperionApi.Network{
             DebugTools.Print("Login userID: " + userId, DebugTools.LogLevel.Info);
             if (userId == null || userId.Length == 0) return;
 
-            if (_logging){ DebugTools.Print("Already logged in", DebugTools.LogLevel.Info); }
+            if (_logging){ DebugTools.Print("Already logging in", DebugTools.LogLevel.Info); return; }
             _logging = true;
             DebugTools.Print("Parse.LogInAsync userId: " + userId, DebugTools.LogLevel.Trace);
             // An account registered under the key itself as its user name logs in by the key alone, and takes its public name

@@ -28,6 +28,7 @@ namespace HyperionApi.Network
                     Action action = entry.Key;
                     action();
                 }
+                _actions.Clear();
                 _executeActions = false;
             }
         }

@@ -65,6 +65,7 @@ namespace HyperionApi.Network{
 			get { return _onLogoutFailed; }
 			set{ 
 				if (isLogged()){
+					_onLogoutFailed = value;
 					return;
 				}
 				if (LogingCalled){
@@ -72,7 +73,7 @@ namespace HyperionApi.Network{
 				}
 				else if (!LogingCalled && !isLogged())
                 {
-					_logingFinished = true;
+					_logoutFinished = true;
 					_onLogoutFailed = value;
 				}
 			}

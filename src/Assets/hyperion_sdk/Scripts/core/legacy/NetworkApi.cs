@@ -269,8 +269,8 @@ namespace HyperionApi
 				}
 				userList.Add(name, data);
 			}
-			_triggerLeaderboardCallback = true;
 			_leaderboardData_temp = userList;
+			_triggerLeaderboardCallback = true;
 		}
 		#endregion
 		public void FetchUsersList()
