@@ -56,7 +56,9 @@ public static class Program {
                 EngineHost.Step();
                 break;
             case "type":
-                Find(words[1]).GetComponent<InputField>().text = string.Join(" ", words.Skip(2));
+                InputField field = Find(words[1]).GetComponent<InputField>();
+                if (field == null) throw new ArgumentException(words[1] + " has no input field");
+                field.text = string.Join(" ", words.Skip(2));
                 EngineHost.Step();
                 break;
             case "wait":

@@ -73,7 +73,7 @@ public class Bounceback : MonoBehaviour
         t = 0;
 
         if (startDelay > 0)
-            StartCoroutine(DelayedStart(true));
+            StartCoroutine("DelayedStart", true);
         else
         {
             animEnd = !startOnAwake;
@@ -191,6 +191,7 @@ public class Bounceback : MonoBehaviour
             case AnimationType.FlyInBottomBounce:
             case AnimationType.FlyInTop:
             case AnimationType.FlyInBottom:
+            case AnimationType.FadeIn:
                 max = 1;
                 break;
             default:
@@ -323,7 +324,7 @@ public class Bounceback : MonoBehaviour
                     GetComponent<RectTransform>().anchoredPosition = Vector2.LerpUnclamped(startPosition + Vector2.right * distance, startPosition, scaleInCurveRev.Evaluate(t));
                     break;
                 case AnimationType.FlyInTopBounce:
-                    GetComponent<RectTransform>().anchoredPosition = Vector2.LerpUnclamped(startPosition + Vector2.up * distance, startPosition, scaleInCurve.Evaluate(t));
+                    GetComponent<RectTransform>().anchoredPosition = Vector2.LerpUnclamped(startPosition + Vector2.up * distance, startPosition, scaleInCurveRev.Evaluate(t));
                     break;
                 case AnimationType.FlyInTop:
                     GetComponent<RectTransform>().anchoredPosition = Vector2.LerpUnclamped(startPosition + Vector2.up * distance, startPosition, t);

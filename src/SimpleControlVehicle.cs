@@ -213,7 +213,7 @@ public class SimpleControlVehicle : MonoBehaviour
                     }
                     else
                     {
-                        groundMat.bounciness = Mathf.Clamp01((0.05f - (0.04f * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
+                        groundMat.bounciness = Mathf.Clamp01((0.15f - (0.04f * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                         groundMat.friction = Mathf.Clamp01((0.6f + (0.03f * DataManager.player.VehiclesUpgrades[DataManager.player.SelectedCar][i])));
                     }
                     break;

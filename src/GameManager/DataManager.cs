@@ -57,6 +57,7 @@ public class DataManager : MonoBehaviour {
         } else {
             Save();
             Destroy(gameObject);
+            return;
         }
         DontDestroyOnLoad(gameObject);
         player = new PlayerData();

@@ -31,7 +31,7 @@ public class S_Flag : MonoBehaviour {
 		flag.transform.localPosition = startPos;
 	}
 	public void RiseFlag(){
-		if (GameHandler._instance.Player.transform.position.y + 25 <= transform.position.y || GameHandler._instance.Player.transform.position.y - 25 <= transform.position.y) {
+		if (GameHandler._instance.Player.transform.position.y + 25 >= transform.position.y && GameHandler._instance.Player.transform.position.y - 25 <= transform.position.y) {
 			GameHandler._instance.audioSources.transform.GetChild(41).GetComponent<AudioSource>().Play();
 		}
 		transform.GetChild(1).GetComponent<ParticleSystem>().Emit(20);

@@ -1000,8 +1000,10 @@ public class GameHandler : MonoBehaviour
 
         RenderTexture.active = null;
         screenShotCamera.targetTexture = null;
+        Destroy(tempRT);
 
         byte[] dataToSave = virtualPhoto.EncodeToPNG();
+        Destroy(virtualPhoto);
         string destination = Path.Combine(Application.persistentDataPath, "hrz.png");
 
         File.WriteAllBytes(destination, dataToSave);

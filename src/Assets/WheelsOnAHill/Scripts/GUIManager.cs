@@ -933,12 +933,11 @@ public class GUIManager : MonoBehaviour {
     }
 
 	public void DisplayBuy(string origin){
+		if (origin == string.Empty || origin == "coins_button_main_menu" + ",clicked_on_button") {
+			origin = buyOrigin + ",clicked_on_button";
+		}
 		if (!DataManager._instance.transition) {
 			if(!showAchievements && !showAchievementsLeaderboards){
-				if (origin == string.Empty || origin == "coins_button_main_menu" + ",clicked_on_button") {
-					origin = buyOrigin + ",clicked_on_button";
-				}
-
 				if (!showBuyCanvas) {
 					StartCoroutine (BuyDisplay ());
 				}
@@ -1362,7 +1361,7 @@ public class GUIManager : MonoBehaviour {
 			float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 			string currency = "$";
 			for(int i=0; i < p.Length; i++) {
-				if (!char.IsDigit(p[i])){
+				if (char.IsSymbol(p[i])){
 					currency = p.Substring(i,1);
 				}
 			}
@@ -1407,7 +1406,7 @@ public class GUIManager : MonoBehaviour {
 			float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 			string currency = "$";
 			for(int i=0; i < p.Length; i++) {
-				if (!char.IsDigit(p[i])){
+				if (char.IsSymbol(p[i])){
 					currency = p.Substring(i,1);
 				}
 			}
@@ -1467,7 +1466,7 @@ public class GUIManager : MonoBehaviour {
 		float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 		string currency = "$";
 		for(int i=0; i < p.Length; i++) {
-			if (!char.IsDigit(p[i])){
+			if (char.IsSymbol(p[i])){
 				currency = p.Substring(i,1);
 			}
 		}
@@ -1513,7 +1512,7 @@ public class GUIManager : MonoBehaviour {
 		float severalDigitsPrice = float.Parse (p, System.Globalization.NumberStyles.Currency);
 		string currency = "$";
 		for(int i=0; i < p.Length; i++) {
-			if (!char.IsDigit(p[i])){
+			if (char.IsSymbol(p[i])){
 				currency = p.Substring(i,1);
 			}
 		}
@@ -1524,7 +1523,7 @@ public class GUIManager : MonoBehaviour {
 		eventData.Add("coins_in_pack", c);
 		eventData.Add("current_coins", DataManager.player.Gold);
         eventData.Add("last_race_index", DataManager.player.RaceIndex);
-        eventData.Add("status", "purchase complete");
+        eventData.Add("status", "purchase failed");
         GameHandler.LogEvent(sname, eventData);
         coinsCanvas.transform.GetChild (0).GetChild (1).GetComponent<Text>().text = DataManager.player.Gold.ToString();
 		DataManager.Save ();
